@@ -1,0 +1,11 @@
+using Foundation;
+
+namespace DogaRec
+{
+    partial class AppDelegate
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

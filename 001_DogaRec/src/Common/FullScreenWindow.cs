@@ -1,0 +1,75 @@
+using System.Windows;
+
+namespace DogaRec.Common
+{
+    /// <summary>
+    /// Summary description for FullScreenWindow.
+    /// </summary>
+    public class FullScreenWindow
+    {
+
+        public bool isFullScreen = false;
+
+        private Window window;
+        private double LastHeight = 0;
+        private double LastWidth = 0;
+        private double LastTop = 0;
+        private double LastLeft = 0;
+        private WindowState LastState;
+
+        public FullScreenWindow(Window _windows)
+        {
+            window = _windows;
+        }
+
+        public void OnFullScreen()
+        {
+            if (isFullScreen == true) { return; }
+
+            LastState = window.WindowState;
+            // The state is set to normal first so that the saved size and position are the
+            // restored bounds, not the maximized ones.
+            window.WindowState = WindowState.Normal;
+            LastHeight = window.Height;
+            LastWidth = window.Width;
+            LastTop = window.Top;
+            LastLeft = window.Left;
+
+            window.Topmost = true;
+            // The cap is removed so the height can reach the full monitor height, taskbar area
+            // included.
+            window.MaxHeight = double.PositiveInfinity;
+
+            // Uses the monitor that holds the window, in screen pixels; with DPI scaling other
+            // than 100% these do not equal WPF units.
+            System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(window).Handle);
+
+            window.Width = screen.Bounds.Width;
+            window.Height = screen.Bounds.Height;
+            // Overwritten by the next line; only the screen top takes effect.
+            window.Top = screen.Bounds.Height;
+            window.Top = screen.Bounds.Top;
+            window.Left = screen.Bounds.Left;
+            isFullScreen = true;
+        }
+        public void OffFullScreen()
+        {
+            if (isFullScreen == false) { return; }
+
+            // The height cap is reset to the primary work-area height, not to the value saved
+            // before going full screen.
+            window.MaxHeight = SystemParameters.MaximizedPrimaryScreenHeight;
+            window.Topmost = false;
+            window.Width = LastWidth;
+            window.Height = LastHeight;
+            window.Top = LastTop;
+            window.Left = LastLeft;
+            if (LastState == WindowState.Maximized)
+            {
+                window.WindowState = WindowState.Maximized;
+            }
+
+            isFullScreen = false;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace DogaRec.Common
+{
+	enum HtmlTokenType
+	{
+		OpeningTagStart,
+		ClosingTagStart,
+		TagEnd,
+		EmptyTagEnd,
+		EqualSign,
+		Name,
+		Atom,
+		Text,
+		Comment,
+		EOF
+	}
+}

@@ -1,0 +1,18 @@
+namespace DogaRec
+{
+	public enum KnownFolder
+	{
+		Contacts,
+		Desktop,
+		Documents,
+		Downloads,
+		Favorites,
+		Links,
+		Music,
+		Pictures,
+		SavedGames,
+		SavedSearches,
+		Videos
+	}
+
+}

@@ -1,0 +1,17 @@
+using DNF.Utils;
+
+namespace VideoDownloader
+{
+    /// <summary>
+    /// Members have implicit values 0-5 in order; reordering changes stored numbers.
+    /// </summary>
+    public enum DownloadStatus
+    {
+        None,
+        Downloading,
+        Paused,
+        Success,
+        Failed,
+        Canceled
+    }
+}
