@@ -1,5 +1,3 @@
-using DNF.Utils;
-
 namespace VideoDownloader
 {
     /// <summary>
