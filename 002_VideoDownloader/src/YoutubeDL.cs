@@ -9,6 +9,7 @@ namespace VideoDownloader
     using System.Linq;
     using System.Net;
     using System.Text.RegularExpressions;
+    using DogaRec.Class;
     public class YoutubeDL
     {
         public string pathYoutubeDL = System.IO.Directory.GetCurrentDirectory() + @"\libs\yt-dlp.exe";
