@@ -570,7 +570,7 @@ namespace DogaRec.Common
                     Execute(option);
 
                     //一時ファイルを削除する
-                    Delete.File(tempfilepath);
+                    Class.Delete.File(tempfilepath);
                 }
                 catch (Exception e)
                 {

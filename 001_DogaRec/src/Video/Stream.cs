@@ -33,7 +33,7 @@ namespace DogaRec.Video
         {
             // The caller cannot await the end of the download. Completion is signalled only
             // through DownloadprogressChanged, and the blocking wait runs off the calling thread.
-            await Task.Run(() => this.Download(videoinfos, pathDownload, metaOption = ""));
+            await Task.Run(() => this.Download(videoinfos, pathDownload, metaOption));
         }
 
         public void Download(VideoDownloader.VideoInfos videoinfos, string pathDownload, string metaOption = "")
@@ -67,7 +67,7 @@ namespace DogaRec.Video
                 string pathTempfile = pathDownload + @"\" + title + @".mp4";
                 // -y overwrites an existing file of the same name, and -c copy keeps the streams
                 // without re-encoding.
-                string ffmpegOption = @" -y -c copy " + "\"" + pathTempfile + "\"" + @" -i " + QuoteUrl(videoinfos.VideoUrl);
+                string ffmpegOption = @" -i " + QuoteUrl(videoinfos.VideoUrl) + @" -y -c copy " + "\"" + pathTempfile + "\"";
 
                 PathFileDirectory = pathDownload;
 
