@@ -397,9 +397,8 @@ namespace VideoDownloader
                 // metaOption is appended as-is and must begin with a space.
                 option = option + metaOption;
             }
-            // The output template is joined to the folder with a backslash, so pathDownload should
-            // have no trailing separator.
-            option = option + " -o " + QuoteArgument(PathDownload + "\\%(title)s-%(id)s.%(ext)s") + " " + QuoteArgument(Videoinfos.VideoUrl);
+            // The output template is joined to the folder with the system's path separator.
+            option = option + " -o " + QuoteArgument(Path.Combine(PathDownload, "%(title)s-%(id)s.%(ext)s")) + " " + QuoteArgument(Videoinfos.VideoUrl);
             if (!string.IsNullOrEmpty(loginId) && !string.IsNullOrEmpty(loginPwd))
             {
                 option = option + " -u " + QuoteArgument(loginId) + " -p " + QuoteArgument(loginPwd);
@@ -424,7 +423,7 @@ namespace VideoDownloader
             {
                 option = option + metaOption;
             }
-            option = option + " -o " + QuoteArgument(PathDownload + "\\%(title)s-%(id)s.%(ext)s") + " " + QuoteArgument(Videoinfos.VideoUrl);
+            option = option + " -o " + QuoteArgument(Path.Combine(PathDownload, "%(title)s-%(id)s.%(ext)s")) + " " + QuoteArgument(Videoinfos.VideoUrl);
             if (!string.IsNullOrEmpty(loginId) && !string.IsNullOrEmpty(loginPwd))
             {
                 option = option + " -u " + QuoteArgument(loginId) + " -p " + QuoteArgument(loginPwd);
