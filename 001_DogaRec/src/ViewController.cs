@@ -692,7 +692,7 @@ namespace DogaRec
 
 			#region アプリバージョンを取得
 
-			Class.Update update = new Class.Update();
+			Common.Update update = new Common.Update();
 			VersionText.StringValue = update.GetVersion();
 			// The app update check is awaited before the downloader version is fetched. A slow
 			// check delays that display.

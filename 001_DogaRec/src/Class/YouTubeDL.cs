@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using Security;
+using DogaRec.Share;
 
 namespace DogaRec.Class
 {
@@ -558,7 +559,7 @@ namespace DogaRec.Class
             {
                 AuthorizationFlags flags = AuthorizationFlags.Defaults;
 
-                using (Authorization auth = Authorization.Create(flags))
+                using (Security.Authorization auth = Security.Authorization.Create(flags))
                 {
                     // Runs "<path> --update" through sh -c with administrator rights; the quotes
                     // around the path do not survive, so a path with spaces splits.
