@@ -217,7 +217,7 @@ namespace DogaRec.Class
                 foreach (var line in newLineResult.Where(x => !string.IsNullOrEmpty(x)).ToArray())
                 {
                     var v = new VideoInfos();
-                    v = JsonConvert.DeserializeObject<VideoInfos>(line);
+                    v = JsonConvert.DeserializeObject<VideoInfos>(line, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                     // The page URL from the JSON becomes the URL used by later downloads.
                     v.VideoUrl = v.webpage_url;
                     vs.Add(v);
