@@ -273,6 +273,46 @@ namespace DogaRec.UI.UserControl
             }
         }
 
+        private System.Data.DataView playList;
+        private int playListIndex;
+
+        /// <summary>
+        /// ライブラリの一覧 (DataView) の index 番目から再生する。前後ボタンと再生の終わりで一覧を進む
+        /// </summary>
+        public void PlayListFile(System.Data.DataView list, int index, string _mediaType = "MUSIC")
+        {
+            try
+            {
+                playList = list;
+                playListIndex = index;
+                var item = new MusicLibraryItem
+                {
+                    title = list[index]["title"].ToString(),
+                    duration = list[index]["duration"].ToString(),
+                    filepath = list[index]["filepath"].ToString(),
+                };
+                PlayFile(item, _mediaType);
+            }
+            catch (Exception exception)
+            {
+                ErrorLogs.Write(exception, "LinePlayerControl.PlayListFile");
+            }
+        }
+
+        /// <summary>
+        /// Plays the list's entry step places away; false when there is none.
+        /// </summary>
+        private bool PlayListStep(int step)
+        {
+            int index = playListIndex + step;
+            if (playList == null || index < 0 || index >= playList.Count)
+            {
+                return false;
+            }
+            PlayListFile(playList, index, mediaType);
+            return true;
+        }
+
         /// <summary>
         /// The attribute lets this method catch an AccessViolationException raised inside the media
         /// stack on .NET Framework 4.x, which would otherwise end the process.
@@ -565,6 +605,12 @@ namespace DogaRec.UI.UserControl
 
         private void MediaPlayerStopped(object sender, RoutedEventArgs e)
         {
+            // 一覧の次の曲があれば続けて再生する
+            if (PlayListStep(1))
+            {
+                return;
+            }
+
             isPlaying = false;
 
             //Seekバーを0に戻す
@@ -668,10 +714,12 @@ namespace DogaRec.UI.UserControl
 
         private void ForwardButton_Click(object sender, RoutedEventArgs e)
         {
+            PlayListStep(1);
         }
 
         private void BackButton_Click(object sender, RoutedEventArgs e)
         {
+            PlayListStep(-1);
         }
 
         private void MediaControl_MouseEnter(object sender, MouseEventArgs e)

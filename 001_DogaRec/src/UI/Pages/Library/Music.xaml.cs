@@ -1045,7 +1045,7 @@ namespace DogaRec.UI.Pages.Library
             {
                 // The index is taken within the current filtered and sorted view, so the built-in
                 // player continues through the same order the user sees.
-                var index = this.libraryDataView.IndexOf(music);
+                var index = ((System.Collections.IList)this.libraryDataView).IndexOf(music);
                 mainWindow.LinePlayer.PlayListFile(libraryDataView, index, "MUSIC");
                 // Only this branch stores the played state in the database. Both branches mark the
                 // row, so the view shows it as played.
@@ -1066,7 +1066,7 @@ namespace DogaRec.UI.Pages.Library
         {
             if (mainWindow.MainContentFrame.Content == mainWindow.VideoPage)
             {
-                mainWindow.VideoPage.NavigateSubPage("libraryVideo");
+                mainWindow.VideoPage.NavigateSubPage("libraryvideo");
             }
             else
             {

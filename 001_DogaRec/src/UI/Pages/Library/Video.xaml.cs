@@ -19,6 +19,8 @@ using System.ServiceModel.Channels;
 
 namespace DogaRec.UI.Pages.Library
 {
+    using Settings = DogaRec.Properties.Settings;
+
     /// <summary>
     /// Video.xaml の相互作用ロジック
     /// </summary>
@@ -1498,7 +1500,7 @@ namespace DogaRec.UI.Pages.Library
                 else
                 {
                     //動画プレイヤーのプレイリストを再生する
-                    var index = this.libraryDataView.IndexOf(row);
+                    var index = ((System.Collections.IList)this.libraryDataView).IndexOf(row);
                     mainWindow.VideoPlayer.PlayList(this.libraryDataView, index);
 
                     //データベースの再生状況を変更

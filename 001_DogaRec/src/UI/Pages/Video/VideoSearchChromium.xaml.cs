@@ -1,7 +1,5 @@
 using DogaRec.Common;
-using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.Web.WebView2.Core;
-using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using System;

@@ -16,6 +16,8 @@ using VideoDownloader;
 
 namespace DogaRec.UI.Pages.Video
 {
+    using Settings = DogaRec.Properties.Settings;
+
     /// <summary>
     /// Downloading.xaml の相互作用ロジック
     /// </summary>
