@@ -198,7 +198,7 @@ namespace DogaRec.UI.Pages.Video
                 }
                 else
                 {
-                    videoinfosList = await youtubeDL.GetVideoInfosTaskAsync(targetUri.AbsoluteUri, Properties.Settings.Default.youtubeEmail, Common.EncryptDecryptString.DecryptString(Properties.Settings.Default.youtubePass, "YOUR_YOUTUBE_PASS_KEY"));
+                    videoinfosList = await youtubeDL.GetVideoInfosTaskAsync(targetUri.AbsoluteUri, Properties.Settings.Default.youtubeEmail, Common.EncryptDecryptString.DecryptString(Properties.Settings.Default.youtubePass, "DogaRec.youtubepass"));
                 }
             }
             else if (uriResult.Host.Contains(".nicovideo.jp"))
@@ -209,7 +209,7 @@ namespace DogaRec.UI.Pages.Video
                 }
                 else
                 {
-                    videoinfosList = await youtubeDL.GetVideoInfosTaskAsync(uriResult.AbsoluteUri, Properties.Settings.Default.nicoEmail, Common.EncryptDecryptString.DecryptString(Properties.Settings.Default.nicoPass, "YOUR_NICO_PASS_KEY"));
+                    videoinfosList = await youtubeDL.GetVideoInfosTaskAsync(uriResult.AbsoluteUri, Properties.Settings.Default.nicoEmail, Common.EncryptDecryptString.DecryptString(Properties.Settings.Default.nicoPass, "DogaRec.nicopass"));
                 }
             }
             else if (uriResult.Host.Contains("gyao.yahoo.co.jp"))
