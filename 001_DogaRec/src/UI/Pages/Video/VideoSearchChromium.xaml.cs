@@ -65,6 +65,9 @@ namespace DogaRec.UI.Pages.Video {
             // Subscribe only after EnsureCoreWebView2Async returns, because CoreWebView2 is null
             // before that point.
             WebView_VideoSearch.CoreWebView2.DocumentTitleChanged += WebView_VideoSearch_TitleChanged;
+            // ページの通信 (配信のプレイリスト) を CheckRequestUrl に渡す
+            WebView_VideoSearch.CoreWebView2.AddWebResourceRequestedFilter("*", CoreWebView2WebResourceContext.All);
+            WebView_VideoSearch.CoreWebView2.WebResourceRequested += (s, e) => Crh_RequestUrlChanged(s, e.Request.Uri);
 
             //homeを読み込み
             WebView_VideoSearch.Source = new Uri(urlHome);
