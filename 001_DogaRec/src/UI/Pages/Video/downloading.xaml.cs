@@ -27,6 +27,7 @@ namespace DogaRec.UI.Pages.Video
         private bool IsLibraryAdding = false;
         public DownloadingCollection downloadingList { get; private set; }     // ダウンロード中の動画
         public DownloadingCollection libraryAddList { get; private set; }     // ライブラリ追加待ちの動画
+        public DownloadedCollection downloadedList { get; private set; }     // ダウンロード済みの動画
         private System.Timers.Timer checkLibraryAddListTimer = new System.Timers.Timer();
         // 変数宣言
         private Main_Window.MainWindow mainWindow = System.Windows.Application.Current.MainWindow as MainWindow;
@@ -36,11 +37,14 @@ namespace DogaRec.UI.Pages.Video
         {
             downloadingList = new DownloadingCollection();
             libraryAddList = new DownloadingCollection();
+            downloadedList = new DownloadedCollection();
 
             InitializeComponent();
             downloadingList.CollectionChanged += DownloadingList_CollectionChanged;
             libraryAddList.CollectionChanged += LibraryAddList_CollectionChanged;
+            downloadedList.CollectionChanged += downloadedList_CollectionChanged;
             DownloadingListView.DataContext = downloadingList;
+            DownloadedListView.DataContext = downloadedList;
             InitializeCheckLibraryAddListTimer();
         }
         /// <summary>
@@ -713,6 +717,7 @@ namespace DogaRec.UI.Pages.Video
                     RemoveItemFromDownloadingList(item);
                     libraryAddList.Remove(item);
                     item.StatusText = "完了";
+                    downloadedList.Insert(0, item);
                     SendNotification(item);
                 }
                 catch (Exception events)
@@ -1088,10 +1093,10 @@ namespace DogaRec.UI.Pages.Video
             switch (videoinfos.MediaType)
             {
                 case "VIDEO":
-                    mainVideoPage.VideoContentFrame.Navigate(this.mainWindow.LibraryPage.VideoPage);
+                    mainVideoPage.VideoContentFrame.Navigate(mainVideoPage.VideoLibraryPage);
                     break;
                 case "MUSIC":
-                    mainVideoPage.VideoContentFrame.Navigate(this.mainWindow.LibraryPage.MusicPage);
+                    mainVideoPage.VideoContentFrame.Navigate(mainVideoPage.MusicLibraryPage);
                     break;
                 default:
                     break;
