@@ -48,6 +48,12 @@ namespace DogaRec.UI.Pages.Library
             }
         }
 
+        // カテゴリ編集から一覧へ戻るためのボタン
+        private void SubPageButton_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            NavigateSubPage((string)((Button)sender).Tag);
+        }
+
         /// <summary>
         /// カテゴリが変わった時: このページと動画ページにあるライブラリのカテゴリを更新する
         /// </summary>

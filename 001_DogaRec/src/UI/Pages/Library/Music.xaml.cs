@@ -1281,7 +1281,7 @@ namespace DogaRec.UI.Pages.Library
 
         private void EditMusicCategoryHyperlink_Click(object sender, RoutedEventArgs e)
         {
-            NavigationService.Navigate(mainWindow.LibraryPage.CategoryEditPage);
+            mainWindow.NavigatePage(PageName.Library, LibraryPageName.CategoryEdit);
         }
 
         private void MenuItem_Copy_Click(object sender, RoutedEventArgs e)

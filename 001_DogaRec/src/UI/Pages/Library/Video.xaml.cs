@@ -1835,7 +1835,7 @@ namespace DogaRec.UI.Pages.Library
         /// </summary>
         private void EditVideoCategoryHyperlink_Click(object sender, RoutedEventArgs e)
         {
-            this.NavigationService.Navigate(mainWindow.LibraryPage.CategoryEditPage);
+            mainWindow.NavigatePage(PageName.Library, LibraryPageName.CategoryEdit);
         }
 
 
