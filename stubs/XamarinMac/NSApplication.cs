@@ -92,16 +92,14 @@ namespace AppKit
         /// <summary>The app delegate, then the initial controller (through its window controller).</summary>
         internal void Launch()
         {
-            var app = Instantiate(document.Descendants("application").First().Ancestors("scene").First());
+            Instantiate(document.Descendants("application").First().Ancestors("scene").First());
             var initial = ById((string)document.Attribute("initialViewController"));
             if (initial.Name == "windowController")
                 initial = ById((string)initial.Descendants("segue").First(s => (string)s.Attribute("kind") == "relationship").Attribute("destination"));
             mainController = Show(initial);
             mainController.ViewDidLoad();
-            Shared().Delegate?.DidFinishLaunching(new NSNotification());
+            NSApplication.Shared.Delegate?.DidFinishLaunching(new NSNotification());
         }
-
-        static NSApplication Shared() { return NSApplication.Shared; }
 
         NSViewController Show(XElement controllerElement)
         {
