@@ -1,0 +1,81 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using DogaRec.Common;
+using DogaRec.DB.Sqlite;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Test helper: temp folders, a new library DB, a clip made by ffmpeg, Debian's ffprobe
+/// linked where the program looks for it (libs\ beside DogaRec.dll), and a 127.0.0.1 server.
+/// </summary>
+static class TestFiles
+{
+    public static string NewFolder()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "dogarec-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>Points Constants.DbFileLibrary at a new file and lets the program create its tables.</summary>
+    public static void NewLibraryDb()
+    {
+        Constants.DbFileLibrary = Path.Combine(NewFolder(), "library.db");
+        new InitializeDb().Start();
+    }
+
+    public static void Run(string file, string args)
+    {
+        using (var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }))
+            p.WaitForExit();
+    }
+
+    /// <summary>A 2-second 160x120 clip with sound, in a new folder.</summary>
+    public static string MakeClip()
+    {
+        LinkFfprobe();
+        var clip = Path.Combine(NewFolder(), "clip.mp4");
+        Run("/usr/bin/ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=2:size=160x120:rate=10 -f lavfi -i sine=duration=2 -shortest " + clip);
+        return clip;
+    }
+
+    static void LinkFfprobe()
+    {
+        var libs = Path.Combine(Path.GetDirectoryName(typeof(Ffprobe).Assembly.Location), "libs");
+        Directory.CreateDirectory(libs);
+        if (!File.Exists(Path.Combine(libs, "ffprobe.exe")))
+            Run("/bin/ln", "-s /usr/bin/ffprobe " + Path.Combine(libs, "ffprobe.exe"));
+    }
+
+    /// <summary>Serves one body at every path of http://127.0.0.1:port/ until disposed.</summary>
+    public static HttpListener Serve(byte[] body, out string root)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        root = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add(root);
+        listener.Start();
+        Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                try
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.ContentLength64 = body.Length;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+                catch { }
+            }
+        });
+        return listener;
+    }
+}
