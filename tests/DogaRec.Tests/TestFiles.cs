@@ -11,7 +11,7 @@ using DogaRec.DB.Sqlite;
 
 /// <summary>
 /// Test helper: temp folders, a new library DB, a clip made by ffmpeg, Debian's ffprobe
-/// linked where the program looks for it (libs\ beside DogaRec.dll), and a 127.0.0.1 server.
+/// linked where the program looks for it (libs\ beside DogaRec.exe), and a 127.0.0.1 server.
 /// </summary>
 static class TestFiles
 {
