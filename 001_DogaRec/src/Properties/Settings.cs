@@ -1,4 +1,6 @@
+using System;
 using System.Configuration;
+using System.IO;
 
 namespace DogaRec.Properties
 {
@@ -156,6 +158,54 @@ namespace DogaRec.Properties
         {
             get { return (bool)this["doMusicAddItunesAfterRecord"]; }
             set { this["doMusicAddItunesAfterRecord"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("#FF57C8E1")]
+        public string VideoColor
+        {
+            get { return (string)this["VideoColor"]; }
+            set { this["VideoColor"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("#FFB6D433")]
+        public string LibraryColor
+        {
+            get { return (string)this["LibraryColor"]; }
+            set { this["LibraryColor"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("#FFF6A8C6")]
+        public string InfoColor
+        {
+            get { return (string)this["InfoColor"]; }
+            set { this["InfoColor"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("#FFA696C8")]
+        public string SettingColor
+        {
+            get { return (string)this["SettingColor"]; }
+            set { this["SettingColor"] = value; }
+        }
+
+        /// <summary>
+        /// 保存先が未設定なら、一時フォルダとビデオフォルダの DogaRec を使う
+        /// </summary>
+        protected override void OnSettingsLoaded(object sender, SettingsLoadedEventArgs e)
+        {
+            base.OnSettingsLoaded(sender, e);
+            if (string.IsNullOrEmpty(TempDirectory))
+            {
+                TempDirectory = Path.GetTempPath().TrimEnd('\\', '/');
+            }
+            if (string.IsNullOrEmpty(SaveDirectory))
+            {
+                SaveDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), "DogaRec");
+            }
         }
     }
 }
