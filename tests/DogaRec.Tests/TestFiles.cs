@@ -10,8 +10,8 @@ using DogaRec.DB.Sqlite;
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Test helper: temp folders, a new library DB, a clip made by ffmpeg, Debian's ffprobe
-/// linked where the program looks for it (libs\ beside DogaRec.exe), and a 127.0.0.1 server.
+/// Test helper: temp folders, a new library DB, a clip made by ffmpeg, Debian's ffprobe and ffmpeg
+/// put where the program looks for them (libs\ beside DogaRec.exe), and a 127.0.0.1 server.
 /// </summary>
 static class TestFiles
 {
@@ -38,18 +38,25 @@ static class TestFiles
     /// <summary>A 2-second 160x120 clip with sound, in a new folder.</summary>
     public static string MakeClip()
     {
-        LinkFfprobe();
+        LinkTools();
         var clip = Path.Combine(NewFolder(), "clip.mp4");
         Run("/usr/bin/ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=2:size=160x120:rate=10 -f lavfi -i sine=duration=2 -shortest " + clip);
         return clip;
     }
 
-    static void LinkFfprobe()
+    static void LinkTools()
     {
         var libs = Path.Combine(Path.GetDirectoryName(typeof(Ffprobe).Assembly.Location), "libs");
         Directory.CreateDirectory(libs);
         if (!File.Exists(Path.Combine(libs, "ffprobe.exe")))
             Run("/bin/ln", "-s /usr/bin/ffprobe " + Path.Combine(libs, "ffprobe.exe"));
+        // FfmpegController's ffmpeg: Debian's, given the program's Windows paths with "/" for "\".
+        var ffmpeg = Path.Combine(libs, Environment.Is64BitOperatingSystem ? "ffmpeg64.exe" : "ffmpeg.exe");
+        if (!File.Exists(ffmpeg))
+        {
+            File.WriteAllText(ffmpeg, "#!/bin/sh\nfor a; do shift; set -- \"$@\" \"$(printf %s \"$a\" | tr '\\\\' /)\"; done\nexec /usr/bin/ffmpeg \"$@\"\n");
+            Run("/bin/chmod", "+x " + ffmpeg);
+        }
     }
 
     /// <summary>Serves one body at every path of http://127.0.0.1:port/ until disposed.</summary>

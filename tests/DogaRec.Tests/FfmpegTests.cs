@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Threading;
+using DogaRec.Common;
+using Xunit;
+
+/// <summary>
+/// The ffmpeg work that the import, copy and download jobs do through FfmpegController
+/// (libs\ffmpeg64.exe beside the program: Debian's ffmpeg), on clips made at test time.
+/// </summary>
+public class FfmpegTests
+{
+    [Fact]
+    public void ImportMakesTheTopImageAndTheThumbnails()
+    {
+        var clip = TestFiles.MakeClip();
+        var ffm = new FfmpegController();
+        Assert.Equal("00:00:02", ffm.GetVideoInfo(clip).duration);
+        ffm.MakeTopThumbnail(clip, "240", "136", "0");
+        ffm.MakeThumbnail(clip, "240", "136", 10);
+        var images = Path.Combine(Path.GetDirectoryName(clip), "images");
+        Assert.True(File.Exists(Path.Combine(images, "clip.jpg")));
+        Assert.Equal(10, Directory.GetFiles(Path.Combine(images, "clip"), "*.jpg").Length);
+    }
+
+    [Fact]
+    public void LibraryCopyConvertsWithTheTitleAndRaisesConvertCompleted()
+    {
+        var clip = TestFiles.MakeClip();
+        var copy = Path.Combine(Path.GetDirectoryName(clip), "copy.mp4");
+        var done = new ManualResetEventSlim();
+        var convert = new VideoConvert();
+        convert.ConvertCompleted += (s, e) => done.Set();
+        // The save dialog's path is written the Windows way: Convert turns "/" into "_".
+        convert.Start(clip, copy.Replace('/', '\\'), "VIDEO", ID3.GetVideoFfmpegOptions("旅の記録", null, "test", DateTime.Now), false, false);
+        Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+        Assert.Equal("codec_name=h264\nTAG:title=旅の記録", new Ffprobe().Execute(
+            "-select_streams v -show_entries stream=codec_name:format_tags=title -of default=nw=1 \"" + copy + "\"").Trim());
+    }
+
+    [Fact]
+    public void StreamCopiesAServedClipAndReportsFinished()
+    {
+        var clip = TestFiles.MakeClip();
+        var dir = TestFiles.NewFolder();
+        // The download folder is written the Windows way, as the downloading page gives it.
+        var windowsDir = dir.Replace('/', '\\');
+        var finished = new ManualResetEventSlim();
+        using (TestFiles.Serve(File.ReadAllBytes(clip), out var root))
+        {
+            var stream = new DogaRec.Video.Stream();
+            stream.DownloadprogressChanged += (v, all, task, progress, max, size, eta, saveDir) =>
+            {
+                if (task == "finished" && progress == 100 && saveDir == windowsDir) finished.Set();
+            };
+            var item = new VideoDownloader.VideoInfos { Title = "番組 1", VideoUrl = root + "clip.mp4", MediaType = "VIDEO" };
+            stream.DownloadTaskAsync(item, windowsDir, ID3.GetYoutubeDLVideoOptions());
+            Assert.True(finished.Wait(TimeSpan.FromSeconds(30)));
+        }
+        Assert.Equal(TimeSpan.FromSeconds(2), new Ffprobe().GetDuration(Path.Combine(dir, "番組1.mp4")));
+    }
+}
