@@ -3,7 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
+using System.Text;
+using System.Threading;
 using DogaRec.Common;
 using DogaRec.DB.Sqlite;
 
@@ -60,29 +61,37 @@ static class TestFiles
     }
 
     /// <summary>Serves one body at every path of http://127.0.0.1:port/ until disposed.</summary>
-    public static HttpListener Serve(byte[] body, out string root)
+    /// <remarks>A TcpListener on its own thread: Mono's HttpListener leaves thread-pool work behind
+    /// that makes Mono abort when xunit unloads the test domain.</remarks>
+    public static IDisposable Serve(byte[] body, out string root)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        root = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add(root);
+        var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        Task.Run(async () =>
+        root = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+        var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+        new Thread(() =>
         {
-            while (listener.IsListening)
+            try
             {
-                try
-                {
-                    var context = await listener.GetContextAsync();
-                    context.Response.ContentLength64 = body.Length;
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-                catch { }
+                while (true)
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        var reader = new StreamReader(stream, Encoding.ASCII);
+                        while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                        stream.Write(head, 0, head.Length);
+                        stream.Write(body, 0, body.Length);
+                    }
             }
-        });
-        return listener;
+            catch { }
+        }) { IsBackground = true }.Start();
+        return new Stopper(listener);
+    }
+
+    sealed class Stopper : IDisposable
+    {
+        readonly TcpListener listener;
+        public Stopper(TcpListener listener) => this.listener = listener;
+        public void Dispose() => listener.Stop();
     }
 }
