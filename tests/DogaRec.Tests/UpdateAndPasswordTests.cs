@@ -33,4 +33,13 @@ public class UpdateAndPasswordTests
         var stored = PasswordStringEncrypter.EncryptString("パスワード1", EncryptDecryptString.Salt, "DogaRec.nicopass");
         Assert.Equal("パスワード1", EncryptDecryptString.DecryptString(stored, "DogaRec.nicopass"));
     }
+
+    [Fact]
+    public void UnsetDownloadFoldersFallBackToTempAndVideos()
+    {
+        // the downloading page writes under TempDirectory, then moves into SaveDirectory
+        var settings = DogaRec.Properties.Settings.Default;
+        Assert.Equal(System.IO.Path.GetTempPath().TrimEnd('/'), settings.TempDirectory);
+        Assert.EndsWith("DogaRec", settings.SaveDirectory);
+    }
 }
