@@ -59,4 +59,14 @@ public class FfmpegTests
         }
         Assert.Equal(TimeSpan.FromSeconds(2), new Ffprobe().GetDuration(Path.Combine(dir, "番組1.mp4")));
     }
+
+    [Fact]
+    public void ImportOfAMissingFileMakesNothing()
+    {
+        var dir = TestFiles.NewFolder();
+        var ffm = new FfmpegController();
+        ffm.MakeTopThumbnail(Path.Combine(dir, "gone.mp4"), "240", "136", "0");
+        ffm.MakeThumbnail(Path.Combine(dir, "gone.mp4"), "240", "136", 10);
+        Assert.Empty(Directory.GetFileSystemEntries(dir));
+    }
 }
