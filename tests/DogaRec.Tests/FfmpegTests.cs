@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using DogaRec.Common;
+using DogaRec.Video;
 using Xunit;
 
 /// <summary>
@@ -37,6 +39,40 @@ public class FfmpegTests
         Assert.Equal("codec_name=h264\nTAG:title=旅の記録", new Ffprobe().Execute(
             "-select_streams v -show_entries stream=codec_name:format_tags=title -of default=nw=1 \"" + copy + "\"").Trim());
     }
+
+    [Fact]
+    public void LibraryCopyToAacKeepsOnlyTheSound()
+    {
+        var clip = TestFiles.MakeClip();
+        var copy = Path.ChangeExtension(clip, ".m4a");
+        new VideoConvert().Start(clip, copy.Replace('/', '\\'), "MUSIC", ID3.GetMusicFfmpegOptions("旅の記録", "音楽", "test", DateTime.Now), false, true);
+        Assert.Equal("codec_type=audio", StreamTypes(copy));
+    }
+
+    [Fact]
+    public void AbemaMusicRecordingOfAServedHlsStreamBecomesAnAudioOnlyM4a()
+    {
+        // Two 1-second segments: Debian's streamlink waits out its read timeout after a one-segment playlist.
+        var hls = Path.GetDirectoryName(TestFiles.MakeClip());
+        TestFiles.Run("/usr/bin/ffmpeg", "-loglevel error -i " + Path.Combine(hls, "clip.mp4") + " -c:a copy -g 10 -f hls -hls_time 1 -hls_list_size 0 " + Path.Combine(hls, "live.m3u8"));
+        var dir = TestFiles.NewFolder();
+        using (TestFiles.Serve(path => File.ReadAllBytes(Path.Combine(hls, path)), out var root))
+        {
+            var item = new VideoDownloader.VideoInfos { Title = "ラジオ 1", VideoUrl = root + "live.m3u8", MediaType = "MUSIC", Extractor = "ABEMA" };
+            new Abema().Download(item, dir.Replace('/', '\\'));
+        }
+        // The downloading page's ABEMA music step on the recording.
+        var recording = Directory.GetFiles(dir).Single();
+        var m4a = Path.ChangeExtension(recording, ".m4a");
+        var ffm = new FfmpegController();
+        ffm.FixFile(recording);
+        ffm.ConvertNoSync(recording, m4a.Replace('/', '\\'), "-vn -acodec copy");
+        File.Delete(recording);
+        Assert.Equal("codec_type=audio", StreamTypes(m4a));
+    }
+
+    static string StreamTypes(string file) =>
+        new Ffprobe().Execute("-show_entries stream=codec_type -of default=nw=1 \"" + file + "\"").Trim();
 
     [Fact]
     public void StreamCopiesAServedClipAndReportsFinished()

@@ -51,24 +51,34 @@ static class TestFiles
         Directory.CreateDirectory(libs);
         if (!File.Exists(Path.Combine(libs, "ffprobe.exe")))
             Run("/bin/ln", "-s /usr/bin/ffprobe " + Path.Combine(libs, "ffprobe.exe"));
-        // FfmpegController's ffmpeg: Debian's, given the program's Windows paths with "/" for "\".
-        var ffmpeg = Path.Combine(libs, Environment.Is64BitOperatingSystem ? "ffmpeg64.exe" : "ffmpeg.exe");
-        if (!File.Exists(ffmpeg))
+        Wrap(Path.Combine(libs, Environment.Is64BitOperatingSystem ? "ffmpeg64.exe" : "ffmpeg.exe"), "/usr/bin/ffmpeg");
+        Directory.CreateDirectory(Path.Combine(libs, "streamlink"));
+        Wrap(Path.Combine(libs, "streamlink", "Streamlink.exe"), "/usr/bin/streamlink");
+    }
+
+    /// <summary>FfmpegController's ffmpeg and Streamlink's streamlink: Debian's program, given the program's
+    /// Windows paths with "/" for "\".</summary>
+    static void Wrap(string exe, string program)
+    {
+        if (!File.Exists(exe))
         {
-            File.WriteAllText(ffmpeg, "#!/bin/sh\nfor a; do shift; set -- \"$@\" \"$(printf %s \"$a\" | tr '\\\\' /)\"; done\nexec /usr/bin/ffmpeg \"$@\"\n");
-            Run("/bin/chmod", "+x " + ffmpeg);
+            File.WriteAllText(exe, "#!/bin/sh\nfor a; do shift; set -- \"$@\" \"$(printf %s \"$a\" | tr '\\\\' /)\"; done\nexec " + program + " \"$@\"\n");
+            Run("/bin/chmod", "+x " + exe);
         }
     }
 
     /// <summary>Serves one body at every path of http://127.0.0.1:port/ until disposed.</summary>
+    public static IDisposable Serve(byte[] body, out string root) => Serve(path => body, out root);
+
+    /// <summary>Serves the body that bodies gives for each path (without its leading "/") of
+    /// http://127.0.0.1:port/ until disposed.</summary>
     /// <remarks>A TcpListener on its own thread: Mono's HttpListener leaves thread-pool work behind
     /// that makes Mono abort when xunit unloads the test domain.</remarks>
-    public static IDisposable Serve(byte[] body, out string root)
+    public static IDisposable Serve(Func<string, byte[]> bodies, out string root)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         root = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-        var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
         new Thread(() =>
         {
             try
@@ -78,7 +88,9 @@ static class TestFiles
                     using (var stream = client.GetStream())
                     {
                         var reader = new StreamReader(stream, Encoding.ASCII);
+                        var body = bodies(reader.ReadLine().Split(' ')[1].Substring(1));
                         while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                        var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
                         stream.Write(head, 0, head.Length);
                         stream.Write(body, 0, body.Length);
                     }

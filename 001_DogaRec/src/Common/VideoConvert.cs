@@ -42,7 +42,7 @@ namespace DogaRec.Common
 					param += GetQualityOption(mediaType);
 					break;
 					case ".m4a":
-					param += "-acodec aac -strict -2";
+					param += "-vn -acodec aac -strict -2";
 					param += GetQualityOption(mediaType);
 					break;
 					case ".wma":

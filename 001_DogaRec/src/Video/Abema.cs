@@ -99,7 +99,7 @@ namespace DogaRec.Video
                 {
                     filename = filename.Substring(0, 49);
                 }
-                string outputFileFullPath = pathDownload + "\\" + filename + (videoinfos.MediaType == "MUSIC" ? ".m4a" : ".mp4");
+                string outputFileFullPath = pathDownload + "\\" + filename + ".mp4";
 
                 string option = "\"" + videoinfos.VideoUrl + "\" best -f -o \"" + outputFileFullPath + "\"";
 

@@ -534,6 +534,7 @@ namespace DogaRec.UI.UserControl
         private void setDurationFromMediaFile(string filePath)
         {
             string duration = null;
+            TimeSpan length = TimeSpan.Zero;
             try
             {
                 var ffmpegController = new FfmpegController();
@@ -541,7 +542,8 @@ namespace DogaRec.UI.UserControl
                 // The probe's duration string has to parse as a TimeSpan. Any parse or probe
                 // failure is swallowed and leaves duration null, so the label keeps the value from
                 // setVideoControl.
-                duration = TimeSpan.Parse(movieInfo.duration).ToString(@"hh\:mm\:ss");
+                length = TimeSpan.Parse(movieInfo.duration);
+                duration = length.ToString(@"hh\:mm\:ss");
             }
             catch
             {
@@ -555,6 +557,7 @@ namespace DogaRec.UI.UserControl
                     Dispatcher.Invoke(() =>
                     {
                         DurationTextBlock.Text = duration;
+                        TimeLineBar.Maximum = length.TotalSeconds;
                     });
                 }
                 catch (Exception exception)
@@ -583,6 +586,10 @@ namespace DogaRec.UI.UserControl
 
         private void ChangePositionAsync(double position, CancellationToken token)
         {
+            if (!token.IsCancellationRequested)
+            {
+                MediaPlayer.Position = TimeSpan.FromSeconds(position);
+            }
         }
 
         private void MediaPlayerPlaying(object sender, RoutedEventArgs e)
@@ -596,6 +603,12 @@ namespace DogaRec.UI.UserControl
                 });
 
                 positionTimer.Start();
+
+                // The slider's range is the opened media's length; a live stream has none.
+                if (MediaPlayer.NaturalDuration.HasTimeSpan)
+                {
+                    TimeLineBar.Maximum = MediaPlayer.NaturalDuration.TimeSpan.TotalSeconds;
+                }
             }
             catch (Exception exception)
             {

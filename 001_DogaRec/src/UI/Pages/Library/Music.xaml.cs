@@ -795,7 +795,7 @@ namespace DogaRec.UI.Pages.Library
                         // For conversions, the notification is sent only when conversion
                         // completes. Copies notify right after File.Copy returns.
                         convert.ConvertCompleted += (s, e) => { SendAnyNotification(item.title, "「" + item.title + "」のコピーが終了しました。", "folder", dialog.FileName, "音楽のコピー完了"); };
-                        var mp3Options = Common.ID3.GetMusicFfmpegOptions(item.title, item.categories, item.extractor, DateTime.Now);
+                        var mp3Options = Common.ID3.GetMusicFfmpegOptions(item.title, categoryInfos.FirstOrDefault(c => c.id == item.categories)?.name, item.extractor, DateTime.Now);
                         convert.Start(item.filepath, dialog.FileName, "MUSIC", mp3Options, true, false, null);
 
                     }

@@ -1041,7 +1041,7 @@ namespace DogaRec.UI.Pages.Library
                             SendAnyNotification(item.title, "「" + item.title + "」のコピーが終了しました。", "folder", dialog.FileName, "動画のコピー完了");
 
                         });
-                        var addMetaOption = ID3.GetVideoFfmpegOptions(item.title, item.categories, item.extractor, System.DateTime.Now);
+                        var addMetaOption = ID3.GetVideoFfmpegOptions(item.title, categoryInfos.FirstOrDefault(c => c.id == item.categories)?.name, item.extractor, System.DateTime.Now);
                         if (Path.GetExtension(dialog.FileName) == ".mp3" || Path.GetExtension(dialog.FileName) == ".m4a")
                         {
                             //動画から変換
