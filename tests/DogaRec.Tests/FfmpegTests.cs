@@ -49,8 +49,10 @@ public class FfmpegTests
         Assert.Equal("codec_type=audio", StreamTypes(copy));
     }
 
-    [Fact]
-    public void AbemaMusicRecordingOfAServedHlsStreamBecomesAnAudioOnlyM4a()
+    [Theory]
+    [InlineData("ABEMA")]
+    [InlineData("A＆G")]
+    public void MusicRecordingOfAServedHlsStreamBecomesAnAudioOnlyM4a(string extractor)
     {
         // Two 1-second segments: Debian's streamlink waits out its read timeout after a one-segment playlist.
         var hls = Path.GetDirectoryName(TestFiles.MakeClip());
@@ -58,10 +60,11 @@ public class FfmpegTests
         var dir = TestFiles.NewFolder();
         using (TestFiles.Serve(path => File.ReadAllBytes(Path.Combine(hls, path)), out var root))
         {
-            var item = new VideoDownloader.VideoInfos { Title = "ラジオ 1", VideoUrl = root + "live.m3u8", MediaType = "MUSIC", Extractor = "ABEMA" };
-            new Abema().Download(item, dir.Replace('/', '\\'));
+            var item = new VideoDownloader.VideoInfos { Title = "ラジオ 1", VideoUrl = root + "live.m3u8", MediaType = "MUSIC", Extractor = extractor };
+            if (extractor == "ABEMA") new Abema().Download(item, dir.Replace('/', '\\'));
+            else new Ag().Download(item, dir.Replace('/', '\\'));
         }
-        // The downloading page's ABEMA music step on the recording.
+        // The downloading page's ABEMA/A＆G music step on the recording.
         var recording = Directory.GetFiles(dir).Single();
         var m4a = Path.ChangeExtension(recording, ".m4a");
         var ffm = new FfmpegController();

@@ -216,7 +216,7 @@ namespace DogaRec.Video
                 {
                     filename = filename.Substring(0, 49);
                 }
-                string outputFileFullPath = pathDownload + "\\" + filename + ".mp3";
+                string outputFileFullPath = pathDownload + "\\" + filename + ".mp4";
 
                 //--default-stream { name }                   Default stream quality.
                 string option = "\"" + videoinfos.VideoUrl + "\" --default-stream best -f -o \"" + outputFileFullPath + "\"";
