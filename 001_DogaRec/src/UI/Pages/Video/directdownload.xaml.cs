@@ -91,17 +91,17 @@ namespace DogaRec.UI.Pages.Video
         /// <param name="videoinfosList">オブジェクトリスト</param>
         public void AddVideo(List<VideoDownloader.VideoInfos> videoinfosList)
         {
-            // This runs on a worker thread when called from AddVideoAsync, so each insert is
-            // marshalled to the UI thread. Inserting at index 0 reverses the input order: a list
-            // [a, b, c] shows c at the top.
+            // This runs on a worker thread when called from AddVideoAsync, so each row color and
+            // insert is marshalled to the UI thread. Inserting at index 0 reverses the input order:
+            // a list [a, b, c] shows c at the top.
             foreach (VideoDownloader.VideoInfos videoinfos in videoinfosList)
             {
-                // ListView背景色セット
-                videoinfos.BackgroundColor = SetRowColor();
-
                 // ListView追加処理
                 this.Dispatcher.Invoke(() =>
                     {
+                        // ListView背景色セット
+                        videoinfos.BackgroundColor = SetRowColor();
+
                         // 取得動画リストに追加
                         DownloadlistView.Items.Insert(0, videoinfos);
                     });
