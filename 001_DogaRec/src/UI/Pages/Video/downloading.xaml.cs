@@ -616,13 +616,9 @@ namespace DogaRec.UI.Pages.Video
                             {
                                 videoinfosList = await youtube.GetVideoInfosTaskAsync(item.VideoUrl, "", "");
                             }
-                            // The placeholder is removed by the index it was inserted at, and only
-                            // if that slot still exists, so a list that shrank during the await
-                            // does not throw here.
-                            if (downloadingList.Count > e.NewStartingIndex && downloadingList[e.NewStartingIndex] != null)
-                            {
-                                downloadingList.RemoveAt(e.NewStartingIndex);
-                            }
+                            // The placeholder is removed by reference, since entries inserted at the
+                            // top during the await shift its index; one already gone is skipped.
+                            downloadingList.Remove(item);
                             // A single URL can yield several entries, as with a playlist. Each one
                             // goes back through AddDownload, which skips URLs already in the list
                             // and inserts at the top, so this handler runs again once per entry.
@@ -697,9 +693,9 @@ namespace DogaRec.UI.Pages.Video
             // registered at a time, always the oldest one at index 0.
             if (libraryAddList.Count > 0 && !IsLibraryAdding)
             {
+                VideoInfos item = libraryAddList[0];
                 try
                 {
-                    VideoInfos item = libraryAddList[0];
                     IsLibraryAdding = true;
                     if (item.MediaType == "MUSIC")
                     {
@@ -723,6 +719,9 @@ namespace DogaRec.UI.Pages.Video
                 catch (Exception events)
                 {
                     ErrorLogs.Write(events, "CheckLibraryAddListTimer_Elapsed - downloadList.Remove");
+                    // A failed entry leaves the queue too, so it does not block the ones after it.
+                    RemoveItemFromDownloadingList(item);
+                    libraryAddList.Remove(item);
                 }
                 finally
                 {
