@@ -28,14 +28,25 @@ namespace DogaRec.UI
             SendProgressPanel.Visibility = Visibility.Visible;
 
             Common.SendGmail st = new Common.SendGmail();
-            // The file at PathErrorLog is attached. The window closes only after this await
-            // returns.
-            await st.SendAsync("appsupport@mail.example",
-                             "appsupport@mail.example",
-                             "YOUR_MAIL_PASSWORD",
-                             "[障害レポート]≪どがれこ≫",
-                             this.ReportTextBox.Text,
-                             Common.ErrorLogs.PathErrorLog);
+            // The file at PathErrorLog is attached. The window closes only after sending
+            // succeeds; on a failure the error is shown and the button and overlay are restored.
+            try
+            {
+                await st.SendAsync("appsupport@mail.example",
+                                 "appsupport@mail.example",
+                                 "YOUR_MAIL_PASSWORD",
+                                 "[障害レポート]≪どがれこ≫",
+                                 this.ReportTextBox.Text,
+                                 Common.ErrorLogs.PathErrorLog);
+            }
+            catch (Exception ex)
+            {
+                Common.ErrorLogs.Write(ex, "DogaRec.UI.SendErrorLogWindow.SendButton_Click");
+                SendProgressPanel.Visibility = Visibility.Hidden;
+                SendButton.IsEnabled = true;
+                Common.ErrorMessage.Show("レポートを送信できませんでした。\n" + ex.Message);
+                return;
+            }
 
             SendProgressPanel.Visibility = Visibility.Hidden;
             MessageBox.Show("レポートを送信しました。", "レポート送信完了",
