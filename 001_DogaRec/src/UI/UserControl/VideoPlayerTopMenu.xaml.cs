@@ -24,6 +24,7 @@ namespace DogaRec.UI.UserControl
         public VideoPlayerTopMenu()
         {
             InitializeComponent();
+            Unloaded += UserControl_Unloaded;
         }
 
         /// <summary>
@@ -134,7 +135,7 @@ namespace DogaRec.UI.UserControl
 
         /// <summary>
         /// Each load forces the Normal state and then follows later state changes to keep the
-        /// buttons in sync.
+        /// buttons in sync, until the control is unloaded.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -142,6 +143,14 @@ namespace DogaRec.UI.UserControl
             {
                 mainWindow.WindowState = WindowState.Normal;
                 mainWindow.StateChanged += MainWindow_StateChanged;
+            }
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (mainWindow != null)
+            {
+                mainWindow.StateChanged -= MainWindow_StateChanged;
             }
         }
     }
