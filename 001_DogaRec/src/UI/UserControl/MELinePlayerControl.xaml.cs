@@ -677,11 +677,17 @@ namespace DogaRec.UI.UserControl
             {
                 try
                 {
-                    // When MediaPlayer is null this branch still calls MediaPlayer.Play, which
-                    // throws a NullReferenceException. The catch below logs it.
+                    // When Stop has cleared MediaPlayer, it is rebuilt with the last source
+                    // before playing, as MediaPlayerStopped does at the end.
                     if (isEndReached == true || MediaPlayer == null)
                     {
                         isEndReached = false;
+                        if (MediaPlayer == null)
+                        {
+                            InitializeLinePlayer();
+                            MediaPlayer.Source = nowPlaying;
+                            SetMediaPlayerVolume();
+                        }
 
                         //ポジショニング
                         if (TimeLineBar.Value != 0)
