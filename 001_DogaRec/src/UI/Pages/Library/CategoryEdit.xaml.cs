@@ -104,6 +104,9 @@ namespace DogaRec.UI.Pages.Library
                 case "music":
                     MusicTabButton.IsChecked = true;
                     break;
+                // The radio tab has no button here, so neither stays checked.
+                case "radio":
+                    break;
                 // Any other value checks the video button.
                 default:
                     VideoTabButton.IsChecked = true;

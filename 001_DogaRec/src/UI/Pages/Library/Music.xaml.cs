@@ -54,14 +54,15 @@ namespace DogaRec.UI.Pages.Library
             InitializeComponent();
             MenuSortTargetDate.IsChecked = true;
             MenuSortOrderDesc.IsChecked = true;
-            // Load failures are swallowed so the page can still be constructed and shown empty.
+            // Load failures are logged, and the page can still be constructed and shown empty.
             try
             {
                 ResetMusicLibrary();
                 SetCategorySelectMenu();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Common.ErrorLogs.Write(ex, "Library.Music.Music");
             }
         }
 
@@ -609,14 +610,11 @@ namespace DogaRec.UI.Pages.Library
         private void ShowEditMediaInfoPopup(Common.MusicLibraryItem item)
         {
             EditMediaInfoTitle.Text = item.title;
-            // Marks the item's current category. Other entries are not cleared here, so values
-            // from an earlier popup may remain set.
+            // Marks the item's current category and clears the others, so values from an earlier
+            // popup do not remain set.
             foreach (CategoryInfo categoryItem in EditMediaInfoCategoryItems.Items)
             {
-                if (categoryItem.id == item.categories)
-                {
-                    categoryItem.newChecked = true;
-                }
+                categoryItem.newChecked = categoryItem.id == item.categories;
             }
             SetEditMediaInfoTags(item);
             EditMediaInfoOKButton.Tag = item;
@@ -696,7 +694,10 @@ namespace DogaRec.UI.Pages.Library
                     {
                         row["isPlay"] = 0;
                     }
-                    row["title"] = EditMediaInfoDetailTitleTextBox.Text;
+                    if (!String.IsNullOrEmpty(EditMediaInfoDetailTitleTextBox.Text))
+                    {
+                        row["title"] = EditMediaInfoDetailTitleTextBox.Text;
+                    }
                     break;
                 }
             }
@@ -912,12 +913,22 @@ namespace DogaRec.UI.Pages.Library
                     // collected first so the progress bar maximum is known before importing
                     // starts.
                     List<String> filePaths = new List<String>();
-                    foreach (var folderPath in dialog.FileNames)
+                    try
                     {
-                        // Only files whose names end in .mp3, .flv, .m4a or .wav are kept. This
-                        // mirrors the file-picker filter used in ShowImportFilesDialog.
-                        var _filePaths = Directory.EnumerateFiles(folderPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".mp3") || s.EndsWith(".flv") || s.EndsWith(".m4a") ||s.EndsWith(".wav"));
-                        filePaths.AddRange(_filePaths);
+                        foreach (var folderPath in dialog.FileNames)
+                        {
+                            // Only files whose names end in .mp3, .flv, .m4a or .wav, in any case, are
+                            // kept. This mirrors the file-picker filter used in ShowImportFilesDialog.
+                            var _filePaths = Directory.EnumerateFiles(folderPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".mp3", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".flv", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".m4a", StringComparison.OrdinalIgnoreCase) ||s.EndsWith(".wav", StringComparison.OrdinalIgnoreCase));
+                            filePaths.AddRange(_filePaths);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        pd.Close();
+                        Common.ErrorLogs.Write(ex, "Library.Music.ShowImportDirectoryDialog");
+                        Common.ErrorMessage.Show("インポートに失敗しました");
+                        return;
                     }
 
                     var cntall = filePaths.Count();

@@ -60,7 +60,7 @@ namespace DogaRec.UI.Pages.Library
                 SetCategorySelectMenu();
             }
             catch(Exception ex) {
-
+                ErrorLogs.Write(ex, "Library.Video.Video");
             }
 
 
@@ -700,14 +700,11 @@ namespace DogaRec.UI.Pages.Library
         {
             this.EditMediaInfoTitle.Text = item.title;
 
-            // Only matching entries are set to true. newChecked flags left over from earlier
-            // popups are never cleared here.
+            // Only the matching entry is set to true; the others are cleared, so newChecked flags
+            // left over from earlier popups do not remain.
             foreach (CategoryInfo info in this.EditMediaInfoCategoryItems.Items)
             {
-                if (info.id == item.categories)
-                {
-                    info.newChecked = true;
-                }
+                info.newChecked = info.id == item.categories;
             }
             SetEditMediaInfoTags(item);
 
@@ -768,8 +765,7 @@ namespace DogaRec.UI.Pages.Library
                 library.UpdateIsPlay(video.id, 0, "VIDEO");
             }
 
-            // An empty title is never written to the database, but the row below still receives
-            // the box text, so the list can show a blank title.
+            // An empty title is never written to the database, nor to the row below.
             if (!string.IsNullOrEmpty(this.EditMediaInfoDetailTitleTextBox.Text))
             {
                 library.UpdateTitle(video.id, this.EditMediaInfoDetailTitleTextBox.Text, "VIDEO");
@@ -787,7 +783,10 @@ namespace DogaRec.UI.Pages.Library
                     {
                         row["isPlay"] = 0;
                     }
-                    row["title"] = this.EditMediaInfoDetailTitleTextBox.Text;
+                    if (!string.IsNullOrEmpty(this.EditMediaInfoDetailTitleTextBox.Text))
+                    {
+                        row["title"] = this.EditMediaInfoDetailTitleTextBox.Text;
+                    }
                     break;
                 }
             }
@@ -859,21 +858,28 @@ namespace DogaRec.UI.Pages.Library
         private async void VideoThumbnailAnimation(DataRowView row)
         {
             // Only one animation runs at a time. Entering a new item stops the timer of the
-            // previous one.
+            // previous one. The timer is set before the lookup, so a lookup that ends after the
+            // pointer left or moved on (the field no longer holds this timer) starts nothing.
             if (this.thumbnailAnimationTimer != null)
             {
                 this.thumbnailAnimationTimer.Stop();
             }
+            var timer = new DispatcherTimer();
+            thumbnailAnimationTimer = timer;
 
             var item = SetVideoLibraryItemFromDataRowView(row);
-            this.thumbnailAnimationImages = await GetVideoThumbnailImagesAsync(item.filepath);
+            var images = await GetVideoThumbnailImagesAsync(item.filepath);
+            if (this.thumbnailAnimationTimer != timer)
+            {
+                return;
+            }
+            this.thumbnailAnimationImages = images;
 
             if (this.thumbnailAnimationImages != null && this.thumbnailAnimationImages.Length > 0)
             {
 
                 // Each tick shows the next frame once per second and wraps to the first frame
                 // after the last. For example, with 3 frames the order is 0,1,2,0,...
-                thumbnailAnimationTimer = new DispatcherTimer();
                 thumbnailAnimationTimer.Interval = TimeSpan.FromSeconds(1);
 
                 int cnt = 0;
@@ -927,6 +933,7 @@ namespace DogaRec.UI.Pages.Library
             if (this.thumbnailAnimationTimer != null)
             {
                 this.thumbnailAnimationTimer.Stop();
+                this.thumbnailAnimationTimer = null;
 
                 try
                 {
@@ -1125,12 +1132,8 @@ namespace DogaRec.UI.Pages.Library
                     }
                     catch (Exception e)
                     {
-
-                    }
-                    finally
-                    {
-                        // Whether or not the copy succeeds, the row points at the new image path.
-                        row.thumbnail = newImg;
+                        // A failed copy leaves the row on the video's own thumbnail.
+                        ErrorLogs.Write(e, "Video.ConvertToMusicLibrary:サムネイルのコピーに失敗しました");
                     }
                 }
 
@@ -1273,10 +1276,11 @@ namespace DogaRec.UI.Pages.Library
             {
                 if (dialog.FileNames.Count() > 0)
                 {
+                    DogaRec.UI.Pages.Others.ProgressDialog pd = null;
                     try
                     {
                         this.isImportDirectoryCanceled = false;
-                        DogaRec.UI.Pages.Others.ProgressDialog pd = new Others.ProgressDialog();
+                        pd = new Others.ProgressDialog();
                         pd.Closed += new EventHandler((s, e) => {
                             this.isImportDirectoryCanceled = true;  //キャンセルされた場合
                         });
@@ -1287,10 +1291,9 @@ namespace DogaRec.UI.Pages.Library
                         List<string> filenames = new List<string>();
                         foreach (string dir in dialog.FileNames)
                         {
-                            // The extension match uses EndsWith with its default comparison, so
-                            // the match is case-sensitive: ".MP4" is skipped.
+                            // The extension match ignores case, as the file picker does: ".MP4" is kept.
                             var fls = System.IO.Directory.EnumerateFiles(dir, "*.*", SearchOption.AllDirectories)
-                                .Where(s => s.EndsWith(".mp4") || s.EndsWith(".avi") || s.EndsWith(".m4v") || s.EndsWith(".mkv") || s.EndsWith(".flv") || s.EndsWith(".wmv") || s.EndsWith(".mpeg") || s.EndsWith(".ts"));
+                                .Where(s => s.EndsWith(".mp4", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".avi", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".m4v", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".mkv", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".flv", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".wmv", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".mpeg", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".ts", StringComparison.OrdinalIgnoreCase));
                             filenames.AddRange(fls);
                         }
 
@@ -1318,9 +1321,9 @@ namespace DogaRec.UI.Pages.Library
                     }
                     catch (Exception e)
                     {
-                        // The log label here names a different page, so log entries from a failed
-                        // folder import appear under that name.
-                        ErrorLogs.Write(e, "Pages.Library.Radio.ResetRadioLibrary");
+                        pd?.Close();
+                        ErrorLogs.Write(e, "Library.Video.ShowImportDirectoryDialog");
+                        ErrorMessage.Show("インポートに失敗しました");
                     }
                 }
             }
