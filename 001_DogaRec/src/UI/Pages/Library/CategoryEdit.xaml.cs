@@ -38,14 +38,15 @@ namespace DogaRec.UI.Pages.Library
             categoriListMediaType = "VIDEO";
             categoriListMediaTypeInt = 1;
 
-            // A failed first load is swallowed. The page then shows the empty collection set
+            // A failed first load is logged. The page then shows the empty collection set
             // above, without the add row.
             try
             {
                 ResetCategoryListView();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                ErrorLogs.Write(ex, "Library.CategoryEdit.CategoryEdit");
             }
         }
 

@@ -698,6 +698,10 @@ namespace DogaRec.UI.Pages.Library
                     {
                         row["title"] = EditMediaInfoDetailTitleTextBox.Text;
                     }
+                    if (newCategoryInfo != null)
+                    {
+                        row["categories"] = newCategoryInfo.id;
+                    }
                     break;
                 }
             }

@@ -787,6 +787,10 @@ namespace DogaRec.UI.Pages.Library
                     {
                         row["title"] = this.EditMediaInfoDetailTitleTextBox.Text;
                     }
+                    if (newCategory != null)
+                    {
+                        row["categories"] = newCategory.id;
+                    }
                     break;
                 }
             }
