@@ -38,14 +38,15 @@ namespace DogaRec.UI.Pages.Library
             categoriListMediaType = "VIDEO";
             categoriListMediaTypeInt = 1;
 
-            // A failed first load is swallowed. The page then shows the empty collection set
+            // A failed first load is logged. The page then shows the empty collection set
             // above, without the add row.
             try
             {
                 ResetCategoryListView();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                ErrorLogs.Write(ex, "Library.CategoryEdit.CategoryEdit");
             }
         }
 
@@ -103,6 +104,9 @@ namespace DogaRec.UI.Pages.Library
                     break;
                 case "music":
                     MusicTabButton.IsChecked = true;
+                    break;
+                // The radio tab has no button here, so neither stays checked.
+                case "radio":
                     break;
                 // Any other value checks the video button.
                 default:
