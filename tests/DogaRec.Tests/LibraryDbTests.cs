@@ -36,7 +36,7 @@ public class LibraryDbTests
         var library = new Library();
         var category = library.AddCategory("旅行", 1).ToString();
         library.AddVideo(Item("Alpha trip", "旅行", "sea", "summer"));
-        library.AddVideo(Item("Beta talk"));
+        library.AddVideo(Item("Beta talk", null, "sea"));
         library.AddMusic(Item("Gamma song", null, "sea"));
 
         Assert.Equal(2, library.GetAllMedia("VIDEO").Count);
@@ -47,7 +47,8 @@ public class LibraryDbTests
         var tags = library.GetTagsByCategoryId("VIDEO", category, 1);
         Assert.Equal(new[] { "sea", "summer" }, tags.Cast<DataRowView>().Select(r => r["name"].ToString()).OrderBy(n => n));
         var sea = tags.Cast<DataRowView>().First(r => r["name"].ToString() == "sea")["id"].ToString();
-        Assert.Equal("Alpha trip", Assert.Single(library.SearchMediaByTagId("VIDEO", new[] { sea }).Cast<DataRowView>())["title"]);
+        // Beta talk also has sea but is not in the category
+        Assert.Equal("Alpha trip", Assert.Single(library.SearchMediaByTagId("VIDEO", new[] { sea }, category).Cast<DataRowView>())["title"]);
     }
 
     [Fact]
@@ -58,6 +59,9 @@ public class LibraryDbTests
         library.AddVideo(Item("Alpha"));
         library.AddVideo(Item("Beta"));
         var id = IdOf(library.GetAllMedia("VIDEO"), "Alpha");
+        var category = library.AddCategory("旅行", 1).ToString();
+        library.UpdateItem(id, Item("Alpha", "旅行"), "VIDEO");
+        Assert.Equal(1, library.GetCntCategory("VIDEO", category));
 
         library.UpdateTitle(id, "Alpha 2", "VIDEO");
         library.UpdateIsPlay(id, 1, "VIDEO");
@@ -95,9 +99,14 @@ public class LibraryDbTests
         TestFiles.NewLibraryDb();
         var library = new Library();
         library.AddVideo(Item("Alpha", null, "old"));
+        library.AddVideo(Item("Beta", null, "rock'n'roll"));
         var id = IdOf(library.GetAllMedia("VIDEO"), "Alpha");
-        library.AddTags(id, new[] { "x", "y", "" }, 1);
-        Assert.Equal(new[] { "x", "y" }, library.GetTagsByMediaId(1, id).Cast<DataRowView>().Select(r => r["name"].ToString()).OrderBy(n => n));
+        library.AddTags(id, new[] { "x", "rock'n'roll", "" }, 1);
+        var tags = library.GetTagsByMediaId(1, id).Cast<DataRowView>();
+        Assert.Equal(new[] { "rock'n'roll", "x" }, tags.Select(r => r["name"].ToString()).OrderBy(n => n, StringComparer.Ordinal));
+        // a name with an apostrophe finds its stored tag, so both items share it
+        var rock = tags.First(r => r["name"].ToString() == "rock'n'roll")["id"].ToString();
+        Assert.Equal(2, library.SearchMediaByTagId("VIDEO", new[] { rock }).Count);
     }
 
     [Fact]

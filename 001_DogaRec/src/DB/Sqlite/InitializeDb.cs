@@ -97,9 +97,9 @@ namespace DogaRec.DB.Sqlite
                 ConnectionOpen();
                 CheckTables();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                System.Windows.MessageBox.Show("ライブラリのデータベースを開けませんでした。\n" + ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {

@@ -238,7 +238,7 @@ namespace DogaRec.DB.Sqlite
                 // Uncategorised media are stored with categories = 0, so the count for the
                 // synthetic row is taken from that value.
                 newRow["cnt"] = this.GetCntCategory(table, "0");
-                newRow.BeginEdit();
+                newRow.EndEdit();
             }
             if (isClose)
             {
@@ -422,7 +422,7 @@ namespace DogaRec.DB.Sqlite
 
             using (SQLiteCommand command = connection.CreateCommand())
             {
-                command.CommandText = "SELECT COUNT(id) FROM " + table + " WHERE categories = @tagId";
+                command.CommandText = "SELECT COUNT(id) FROM " + table + " WHERE id IN (SELECT media_id FROM TAGMAP WHERE tag_id = @tagId)";
                 command.Parameters.AddWithValue("@tagId", tagId);
                 command.CommandType = CommandType.Text;
                 cnt = Convert.ToInt32(command.ExecuteScalar());
@@ -633,7 +633,7 @@ namespace DogaRec.DB.Sqlite
 
         /// <summary>
         /// Same all-tags match as GetMediaIdByTagId, but it returns the full joined rows instead of
-        /// only ids.
+        /// only ids, and only media in categoryId when one is given.
         /// </summary>
         public DataView SearchMediaByTagId(string table, string[] tagId, string categoryId = null)
         {
@@ -668,6 +668,11 @@ namespace DogaRec.DB.Sqlite
                     command.Parameters.AddWithValue("@tag" + i, tagId[i]);
                 }
                 sql += ")";
+                if (categoryId != null)
+                {
+                    sql += " AND MEDIA.categories = @categoryId";
+                    command.Parameters.AddWithValue("@categoryId", categoryId);
+                }
 
 
                 sql += " GROUP BY MEDIA.id";
@@ -745,10 +750,13 @@ namespace DogaRec.DB.Sqlite
 
         /// <summary>
         /// Overwrites every stored column of the row, including isPlay, from videoInfos. Fields
-        /// left null in videoInfos are written as null.
+        /// left null in videoInfos are written as null. The first category name is stored as its
+        /// id, as AddVideo and AddMusic do.
         /// </summary>
         public void UpdateItem(string id, VideoInfos videoInfos, string table)
         {
+            long category_id = this.SetCategoryId(videoInfos.categories, table == "MUSIC" ? 2 : 1);
+
             bool isClose = false;
             if (connection == null)
             {
@@ -766,7 +774,7 @@ namespace DogaRec.DB.Sqlite
                 command.Parameters.AddWithValue("@vid", videoInfos.vid);
                 command.Parameters.AddWithValue("@title", videoInfos.title);
                 command.Parameters.AddWithValue("@description", videoInfos.description);
-                command.Parameters.AddWithValue("@categories", videoInfos.categories);
+                command.Parameters.AddWithValue("@categories", category_id);
                 command.Parameters.AddWithValue("@thumbnail", videoInfos.thumbnail);
                 command.Parameters.AddWithValue("@filesize", videoInfos.filesize);
                 command.Parameters.AddWithValue("@duration", videoInfos.duration);
@@ -999,13 +1007,13 @@ namespace DogaRec.DB.Sqlite
         /// <summary>
         /// Adds or replaces a radio recording keyed by file path. Category is fixed at 0, timestamp
         /// comes from startDt, and tags use media type 3. Any exception is written to the console
-        /// and not rethrown.
+        /// and rethrown, after a connection opened here is closed.
         /// </summary>
         public void AddRadio(RadioLibraryDBItem item)
         {
+            bool isClose = false;
             try
             {
-                bool isClose = false;
                 if (connection == null)
                 {
                     this.ConnectionOpen();
@@ -1059,9 +1067,12 @@ namespace DogaRec.DB.Sqlite
             }
             catch (Exception error)
             {
-                // Errors are swallowed here, so callers cannot tell whether the recording was
-                // stored.
                 Console.WriteLine(error.ToString());
+                if (isClose)
+                {
+                    this.ConnectionClose();
+                }
+                throw;
             };
         }
 
@@ -1212,14 +1223,13 @@ namespace DogaRec.DB.Sqlite
             using (SQLiteCommand command = connection.CreateCommand())
             {
                 command.CommandText = "SELECT id FROM TAG WHERE name = @name AND mediatype='" + mediaType + "'";
-                // Single quotes are removed from the name before it is compared.
-                command.Parameters.AddWithValue("@name", tag.Replace("'", ""));
+                command.Parameters.AddWithValue("@name", tag);
                 using (var reader = command.ExecuteReader())
                 {
                     while (reader.Read())
                     {
                         res = (long)reader["id"];
-                        return res;
+                        break;
                     }
                 }
             }
@@ -1252,7 +1262,7 @@ namespace DogaRec.DB.Sqlite
                     while (reader.Read())
                     {
                         res = (long)reader["id"];
-                        return res;
+                        break;
                     }
                 }
             }
