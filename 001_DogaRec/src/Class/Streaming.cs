@@ -69,6 +69,7 @@ namespace DogaRec.Class
             catch (Exception ex)
             {
                 string errmsg = ex.Source;
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
             }
         }
 
@@ -96,6 +97,7 @@ namespace DogaRec.Class
             catch (Exception ex)
             {
                 string errmsg = ex.Source;
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
             }
         }
 
@@ -104,6 +106,7 @@ namespace DogaRec.Class
             FfmpegController ffmpeg = new FfmpegController();
             if (!File.Exists(ffmpeg.pathFfmpeg))
             {
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
                 return;
             }
             try
@@ -132,7 +135,8 @@ namespace DogaRec.Class
 
                 RecProcess.WaitForExit();
 
-                if (isRecordCanceled)
+                // A failed converter leaves no valid file, so it is reported like a cancel.
+                if (isRecordCanceled || RecProcess.ExitCode != 0)
                 {
                     DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
                 }
@@ -140,10 +144,12 @@ namespace DogaRec.Class
                 {
                     DownloadprogressChanged?.Invoke(videoinfos, "finished", "finished", 100, "", "", "", PathFileDirectory);
                 }
+                RecProcess.Dispose();
             }
             catch (Exception ex)
             {
                 string errmsg = ex.Source;
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
             }
         }
 
