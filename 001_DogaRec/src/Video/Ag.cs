@@ -33,8 +33,8 @@ namespace DogaRec.Video
         bool isVideoInfos = false;
         private string PathFileDirectory = "";                              //録画ファイルの保存ディレクトリパス
         /// <summary>
-        /// A single Process object is reused for the instance. Starting a second recording on the
-        /// same instance attaches the output handlers again.
+        /// A single Process object serves the instance's one recording and is disposed when it
+        /// ends.
         /// </summary>
         private Process RecProcess = new Process();
 
@@ -200,6 +200,7 @@ namespace DogaRec.Video
             catch (Exception ex)
             {
                 ErrorLogs.Write(ex, "Ag.DownloadVideo", null);
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
             }
         }
 
@@ -236,6 +237,7 @@ namespace DogaRec.Video
             catch (Exception ex)
             {
                 ErrorLogs.Write(ex, "Ag.DownloadMusic", null);
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
             }
         }
 
@@ -247,8 +249,9 @@ namespace DogaRec.Video
             //streamlink存在チェック
             if (!File.Exists(streamlink.pathStreamlink))
             {
-                // If the streamlink executable is missing, nothing is recorded and no progress
-                // event is raised.
+                // If the streamlink executable is missing, nothing is recorded and Canceled is
+                // raised.
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
                 return;
             }
 
@@ -293,11 +296,13 @@ namespace DogaRec.Video
                     //録画が完了した場合 録画が終わったら100%として終了
                     DownloadprogressChanged?.Invoke(videoinfos, "finished", "finished", 100, "", "", "", PathFileDirectory);
                 }
+                RecProcess.Dispose();
 
             }
             catch (Exception ex)
             {
-                string exSource = ex.Source;
+                ErrorLogs.Write(ex, "Ag.RecProcessStart", null);
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
             }
         }
 

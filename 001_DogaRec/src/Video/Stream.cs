@@ -83,6 +83,7 @@ namespace DogaRec.Video
             catch (Exception ex)
             {
                 Common.ErrorLogs.Write(ex, "Stream.DownloadVideo");
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
             }
         }
 
@@ -114,6 +115,7 @@ namespace DogaRec.Video
             catch (Exception ex)
             {
                 Common.ErrorLogs.Write(ex, "Stream.DownloadMusic");
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
             }
         }
 
@@ -129,10 +131,10 @@ namespace DogaRec.Video
         {
             Common.FfmpegController ffmpeg = new Common.FfmpegController();
 
-            // Without the ffmpeg executable this returns silently, and no finished or Canceled
-            // event is raised.
+            // Without the ffmpeg executable nothing is recorded, and Canceled is raised.
             if (!System.IO.File.Exists(ffmpeg.pathFfmpeg))
             {
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
                 return;
             }
 
@@ -163,9 +165,9 @@ namespace DogaRec.Video
                 // This blocks the current thread until ffmpeg exits.
                 RecProcess.WaitForExit();
 
-                // isRecordCanceled is set only by StopDownload. It chooses between the final
-                // Canceled event (progress 0) and the finished event (progress 100).
-                if (isRecordCanceled)
+                // isRecordCanceled is set only by StopDownload. It and a failed ffmpeg exit choose
+                // the final Canceled event (progress 0); otherwise finished (progress 100) follows.
+                if (isRecordCanceled || RecProcess.ExitCode != 0)
                 {
                     DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
                 }
@@ -173,10 +175,12 @@ namespace DogaRec.Video
                 {
                     DownloadprogressChanged?.Invoke(videoinfos, "finished", "finished", 100, "", "", "", PathFileDirectory);
                 }
+                RecProcess.Dispose();
             }
             catch (Exception ex)
             {
-                string s = ex.Source;
+                Common.ErrorLogs.Write(ex, "Stream.RecProcessStart");
+                DownloadprogressChanged?.Invoke(videoinfos, "Canceled", "Canceled", 0, "", "", "", PathFileDirectory);
             }
         }
 
