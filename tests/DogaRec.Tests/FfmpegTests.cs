@@ -17,7 +17,10 @@ public class FfmpegTests
     {
         var clip = TestFiles.MakeClip();
         var ffm = new FfmpegController();
-        Assert.Equal("00:00:02", ffm.GetVideoInfo(clip).duration);
+        var info = ffm.GetVideoInfo(clip);
+        Assert.Equal("00:00:02", info.duration);
+        // The video line names the codec tag (avc1 / 0x31637661) before the size.
+        Assert.Equal((160, 120), (info.width, info.height));
         ffm.MakeTopThumbnail(clip, "240", "136", "0");
         ffm.MakeThumbnail(clip, "240", "136", 10);
         var images = Path.Combine(Path.GetDirectoryName(clip), "images");
@@ -74,6 +77,15 @@ public class FfmpegTests
         Assert.Equal("codec_type=audio", StreamTypes(m4a));
     }
 
+    [Fact]
+    public void FixingAFileFfmpegCannotRemuxKeepsIt()
+    {
+        var file = Path.Combine(Path.GetDirectoryName(TestFiles.MakeClip()), "rec.mp4");
+        File.WriteAllText(file, "not a video");
+        new FfmpegController().FixFile(file);
+        Assert.Equal("not a video", File.ReadAllText(file));
+    }
+
     static string StreamTypes(string file) =>
         new Ffprobe().Execute("-show_entries stream=codec_type -of default=nw=1 \"" + file + "\"").Trim();
 
@@ -107,5 +119,18 @@ public class FfmpegTests
         ffm.MakeTopThumbnail(Path.Combine(dir, "gone.mp4"), "240", "136", "0");
         ffm.MakeThumbnail(Path.Combine(dir, "gone.mp4"), "240", "136", 10);
         Assert.Empty(Directory.GetFileSystemEntries(dir));
+    }
+
+    [Fact]
+    public void CaptureAfterAStopStillStarts()
+    {
+        TestFiles.MakeClip();
+        var ffm = new FfmpegController();
+        var completed = new ManualResetEventSlim();
+        ffm.ExecuteCompleted += (s, e) => completed.Set();
+        ffm.StopProcess();
+        // Debian's ffmpeg has no gdigrab, so the started capture ends at once.
+        ffm.DesktopCaptureGdigrab(Path.Combine(TestFiles.NewFolder(), "desktop.mp4"), "160x120", "0", "0");
+        Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
     }
 }

@@ -99,6 +99,9 @@ namespace DogaRec.Common
 
             try
             {
+                // Each run starts uncancelled; a finished or stopped earlier run must not cancel
+                // this one.
+                isCanceled = false;
                 // Slashes become underscores so that a name carrying "/" does not turn into a
                 // subdirectory path.
                 this.outfile = _outfile.Replace("/", "_");
@@ -434,11 +437,13 @@ namespace DogaRec.Common
 
                 processInfo.Arguments = option;
 
-                Process process = Process.Start(processInfo);
-                // Stderr is read to the end before waiting; waiting first could deadlock once the
-                // pipe buffer fills.
-                outstring = process.StandardError.ReadToEnd();
-                process.WaitForExit();
+                using (Process process = Process.Start(processInfo))
+                {
+                    // Stderr is read to the end before waiting; waiting first could deadlock once the
+                    // pipe buffer fills.
+                    outstring = process.StandardError.ReadToEnd();
+                    process.WaitForExit();
+                }
                 rtn.file = file;
             }
             catch (Exception e)
@@ -478,9 +483,10 @@ namespace DogaRec.Common
             {
                 rtn.video = matchVideo.Groups[1].Value;
             }
-            // Takes the first digits-x-digits pair in the video line; an unparseable match leaves
+            // Takes the first digits-x-digits pair in the video line whose width does not start
+            // with 0, so a codec tag such as 0x31637661 is skipped; an unparseable match leaves
             // width and height at 0 through the empty catch.
-            Regex RegWxH = new Regex(@"([0-9]*)x([0-9]*)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex RegWxH = new Regex(@"([1-9][0-9]*)x([0-9]*)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             Match matchWxH = RegWxH.Match(rtn.video);
             try
             {
@@ -605,6 +611,7 @@ namespace DogaRec.Common
             try
             {
                 // Use ProcessStartInfo class
+                ffmpegProcess.Dispose();
                 ffmpegProcess = new Process();
                 ffmpegProcess.StartInfo.CreateNoWindow = true;
                 ffmpegProcess.StartInfo.UseShellExecute = false;
@@ -643,8 +650,9 @@ namespace DogaRec.Common
                     // completion but does not stop ffmpeg itself.
                     endTimer.Interval = (int)(durationSec * 1000);
                     endTimer.AutoReset = false;
-                    // The handler is attached on every timed run, so reusing the instance stacks
-                    // handlers and raises completion more than once.
+                    // The handler is detached first, so reusing the instance keeps a single handler
+                    // and raises completion once.
+                    endTimer.Elapsed -= new ElapsedEventHandler(EndTimer_Elapsed);
                     endTimer.Elapsed += new ElapsedEventHandler(EndTimer_Elapsed);
                     endTimer.Start();
                 }
@@ -851,7 +859,16 @@ namespace DogaRec.Common
             {
                 File.Move(filepath, temppath);
                 this.Execute(option);
-                File.Delete(temppath);
+                // The original is put back when ffmpeg is missing or fails, so no recording is lost.
+                if (File.Exists(filepath) && ffmpegProcess.ExitCode == 0)
+                {
+                    File.Delete(temppath);
+                }
+                else
+                {
+                    File.Delete(filepath);
+                    File.Move(temppath, filepath);
+                }
             }
         }
 
@@ -877,6 +894,7 @@ namespace DogaRec.Common
             regedit.SetValue("capture_mouse_default_1", 0);
             regedit.Close();
 
+            isCanceled = false;
             this.outfile = filename.Replace("/", "_");
 
             String option = "";
@@ -925,15 +943,18 @@ namespace DogaRec.Common
         /// <param name="startWait">キャプチャ開始までの待機秒数。I/Oデバイスからの入力データの読み込み初期化を待つ。ffmepegが終了するまでは次の処理に入らない。</param>
         public async void DesktopCaptureGdigrab(string filename, string video_size, string offset_y, string offset_x, int durationSec = 0, int startWait = 0)
         {
+            isCanceled = false;
             this.outfile = filename.Replace("/", "_");
 
             String option = "";
             option += " -y";
             option += " -rtbufsize 100M";//コマンドの冒頭に
-            // Size and offset are gdigrab input options and must come before its -i.
+            // Size, offset, region and mouse are gdigrab input options and must come before its -i.
             option += " -video_size " + video_size;
             option += " -offset_x " + offset_x;
             option += " -offset_y " + offset_y;
+            option += " -show_region 0";
+            option += " -draw_mouse 0";
             option += " -f gdigrab";
             option += " -i desktop";
             option += " -f dshow";
@@ -941,8 +962,6 @@ namespace DogaRec.Common
             option += " -vcodec libx264";
             option += " -tune zerolatency";
             option += " -pix_fmt yuv420p";
-            option += " -show_region 0";
-            option += " -draw_mouse 0";
             option += " \"" + this.outfile + "\"";
 
 
