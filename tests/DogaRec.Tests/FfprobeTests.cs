@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using DogaRec.Common;
 using Xunit;
 
@@ -12,5 +13,13 @@ public class FfprobeTests
     public void FfprobeGivesTheDuration()
     {
         Assert.Equal(TimeSpan.FromSeconds(2), new Ffprobe().GetDuration(TestFiles.MakeClip()));
+    }
+
+    [Fact]
+    public void FfprobeGivesZeroForAFileWithoutDuration()
+    {
+        var file = Path.Combine(Path.GetDirectoryName(TestFiles.MakeClip()), "rec.mp4");
+        File.WriteAllText(file, "not a video");
+        Assert.Equal(TimeSpan.Zero, new Ffprobe().GetDuration(file));
     }
 }

@@ -45,6 +45,11 @@ namespace DogaRec.Common
 
             var a = Execute(option);
             FfprobeInfoDuration d = JsonConvert.DeserializeObject<FfprobeInfoDuration>(a);
+            // No output (ffprobe missing) or no duration in it (an unreadable file) gives zero.
+            if (d?.format?.duration == null)
+            {
+                return new TimeSpan();
+            }
             // Whole seconds only: a duration of "12.87" becomes 12 s through the cast.
             return new TimeSpan(0, 0, (int)double.Parse(d.format.duration));
         }
@@ -67,6 +72,7 @@ namespace DogaRec.Common
             try
             {
                 // Use ProcessStartInfo class
+                ffprobeProcess.Dispose();
                 ffprobeProcess = new Process();
                 ffprobeProcess.StartInfo.CreateNoWindow = true;
                 ffprobeProcess.StartInfo.UseShellExecute = false;
