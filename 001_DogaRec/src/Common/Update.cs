@@ -53,7 +53,9 @@ namespace DogaRec.Common
 			{
 				var httpClient = new HttpClient();
 				var res = await httpClient.GetAsync(this.uriNewVersion);
-				this.newVersion = await res.Content.ReadAsStringAsync();
+				// An error page is no version; the trailing newline of the file is not part of it.
+				res.EnsureSuccessStatusCode();
+				this.newVersion = (await res.Content.ReadAsStringAsync()).Trim();
 			}
 			return this.newVersion;
 		}
