@@ -14,27 +14,32 @@ namespace DogaRec
         {
             // Looks only at the registry view of this process; a 32-bit process on 64-bit Windows
             // is redirected to the WOW6432Node view.
-            if (Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Macromedia\FlashPlayer") != null)
+            using (RegistryKey myKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Macromedia\FlashPlayer"))
             {
-                return true;
-            }
-            else
-            {
-                return false;
+                if (myKey != null)
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
             }
         }
 
         public static string GetFlashPlayerVersionString()
         {
-            RegistryKey myKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Macromedia\FlashPlayer");
-            if (myKey != null)
+            using (RegistryKey myKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Macromedia\FlashPlayer"))
             {
-                // A missing value gives an empty string.
-                return Convert.ToString(myKey.GetValue("CurrentVersion"));
-            }
-            else
-            {
-                return string.Empty;
+                if (myKey != null)
+                {
+                    // A missing value gives an empty string.
+                    return Convert.ToString(myKey.GetValue("CurrentVersion"));
+                }
+                else
+                {
+                    return string.Empty;
+                }
             }
         }
     }

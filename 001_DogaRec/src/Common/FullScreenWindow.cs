@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Media;
 
 namespace DogaRec.Common
 {
@@ -40,16 +41,17 @@ namespace DogaRec.Common
             // included.
             window.MaxHeight = double.PositiveInfinity;
 
-            // Uses the monitor that holds the window, in screen pixels; with DPI scaling other
-            // than 100% these do not equal WPF units.
+            // Uses the monitor that holds the window, in screen pixels; they are divided by the
+            // window's DPI scale, since with scaling other than 100% they do not equal WPF units.
             System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(window).Handle);
+            DpiScale dpi = VisualTreeHelper.GetDpi(window);
 
-            window.Width = screen.Bounds.Width;
-            window.Height = screen.Bounds.Height;
+            window.Width = screen.Bounds.Width / dpi.DpiScaleX;
+            window.Height = screen.Bounds.Height / dpi.DpiScaleY;
             // Overwritten by the next line; only the screen top takes effect.
             window.Top = screen.Bounds.Height;
-            window.Top = screen.Bounds.Top;
-            window.Left = screen.Bounds.Left;
+            window.Top = screen.Bounds.Top / dpi.DpiScaleY;
+            window.Left = screen.Bounds.Left / dpi.DpiScaleX;
             isFullScreen = true;
         }
         public void OffFullScreen()

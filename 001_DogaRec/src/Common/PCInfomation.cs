@@ -93,10 +93,10 @@ namespace DogaRec.Common
             if (pcinfo.OSBit == null)
                 pcinfo.OSBit = "";
 
-            if (pi.OSName == null)
+            if (pcinfo.CSDVersion == null)
                 pcinfo.CSDVersion = "";
             
-            if (pcinfo.CSDVersion == null)
+            if (pcinfo.CPUName == null)
                 pcinfo.CPUName = nogetString;
 
 
@@ -236,7 +236,7 @@ namespace DogaRec.Common
         private void GetInfos()
         {
             //初期化
-            pcinfo = new PCInfos();
+            this.IniPCInfos();
 
             // One try covers every query. An exception in one query skips all the queries after
             // it, and fields already filled stay set. Errors go only to the console.

@@ -14,11 +14,13 @@ namespace DogaRec.Common {
         /// <returns>対象の子プロセス</returns>
         public static IEnumerable<Process> GetChildProcesses(this Process process) {
             var children = new List<Process>();
-            var searcher = new ManagementObjectSearcher(string.Format("Select * From Win32_Process Where ParentProcessID={0}", process.Id));
-            foreach (ManagementObject mo in searcher.Get()) {
-                // A child that exits between the WMI query and this call makes GetProcessById
-                // throw, and that exception propagates to the caller.
-                children.Add(Process.GetProcessById(Convert.ToInt32(mo["ProcessID"])));
+            using (var searcher = new ManagementObjectSearcher(string.Format("Select * From Win32_Process Where ParentProcessID={0}", process.Id)))
+            using (var results = searcher.Get()) {
+                foreach (ManagementObject mo in results) {
+                    // A child that exits between the WMI query and this call makes GetProcessById
+                    // throw, and that exception propagates to the caller.
+                    children.Add(Process.GetProcessById(Convert.ToInt32(mo["ProcessID"])));
+                }
             }
             return children;
         }

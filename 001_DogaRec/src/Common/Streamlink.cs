@@ -46,6 +46,7 @@ namespace DogaRec.Common {
             }
 
             try {
+                process.Dispose();
                 process = new Process();
                 process.StartInfo.CreateNoWindow = true;         //ウィンドウを開かない
                 process.StartInfo.UseShellExecute = false;       //シェル機能を使用しない
@@ -80,7 +81,11 @@ namespace DogaRec.Common {
 
         public void RecStop() {
             //録画終了
-            KillProcessTree(process);
+            try {
+                KillProcessTree(process);
+            } catch (InvalidOperationException) {
+                // No process was started, so there is nothing to end.
+            }
         }
 
         /// <summary>
@@ -92,8 +97,8 @@ namespace DogaRec.Common {
             string taskkill = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "taskkill.exe");
             using (var tk = new Process()) {
                 tk.StartInfo.FileName = taskkill;
-                // This throws if no process was ever started, because Id is only available for a
-                // started process.
+                // This throws InvalidOperationException if no process was ever started, because Id
+                // is only available for a started process; RecStop then ends nothing.
                 tk.StartInfo.Arguments = string.Format("/PID {0} /T /F", process.Id);
                 tk.StartInfo.CreateNoWindow = true;
                 tk.StartInfo.UseShellExecute = false;
@@ -124,6 +129,7 @@ namespace DogaRec.Common {
 
             try {
                 //streamlink起動
+                process.Dispose();
                 process = new Process();
                 process.StartInfo.CreateNoWindow = true;         //ウィンドウを開かない
                 process.StartInfo.UseShellExecute = false;       //シェル機能を使用しない
