@@ -112,6 +112,22 @@ public class FfmpegTests
     }
 
     [Fact]
+    public void StreamOfAnUnreachableUrlReportsCanceled()
+    {
+        TestFiles.MakeClip();
+        var ended = new System.Collections.Concurrent.BlockingCollection<string>();
+        var stream = new DogaRec.Video.Stream();
+        stream.DownloadprogressChanged += (v, all, task, progress, max, size, eta, saveDir) =>
+        {
+            if (task == "finished" || task == "Canceled") ended.Add(task);
+        };
+        var item = new VideoDownloader.VideoInfos { Title = "番組 2", VideoUrl = "http://127.0.0.1:1/clip.mp4", MediaType = "VIDEO" };
+        stream.DownloadTaskAsync(item, TestFiles.NewFolder().Replace('/', '\\'), ID3.GetYoutubeDLVideoOptions());
+        Assert.True(ended.TryTake(out var task, TimeSpan.FromSeconds(30)));
+        Assert.Equal("Canceled", task);
+    }
+
+    [Fact]
     public void ImportOfAMissingFileMakesNothing()
     {
         var dir = TestFiles.NewFolder();
