@@ -74,8 +74,16 @@ namespace DogaRec
 			set { base.RepresentedObject = value; }
         }
 
+        public override void ViewDidAppear()
+        {
+            base.ViewDidAppear();
+            // Starts the polling timer again after ViewDidDisappear stopped it.
+            videoBrowserStatusChackTimer.Start();
+        }
+
         public override async void ViewDidDisappear()
         {
+            videoBrowserStatusChackTimer.Stop();
             await ytdCanDownload.RemoveCacheAsync();
             base.ViewDidDisappear();
         }
@@ -113,6 +121,9 @@ namespace DogaRec
                     o.InformativeText = "URLが正しくありません。";
                     o.RunSheetModal(null);
                 }
+                VideoUrlSearchLoading.Hidden = true;
+                VideoUrlSearchLoading.StopAnimation(this);
+                ListVideoSearch.Hidden = false;
                 return;
             }
 
@@ -215,8 +226,17 @@ namespace DogaRec
        /// <param name="e">Event.</param>
         private void VideoBrowserStatusChackTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // The web view is read on the main thread. Its Url is null until a page has loaded.
+            string url = null;
+            bool isLoading = false;
+            this.InvokeOnMainThread(() =>
+            {
+                url = VideoBrowser.Url?.AbsoluteString;
+                isLoading = VideoBrowser.IsLoading;
+            });
+
             //URLが変わったかどうかをチェック
-            if (videoBrowserUrl != VideoBrowser.Url.AbsoluteString)
+            if (videoBrowserUrl != url)
             {
                 // videoBrowserUrl is updated inside the main-thread block, right before
                 // CheckUrlChange reads the browser.
@@ -229,11 +249,11 @@ namespace DogaRec
             }
 
             //ロード状態が変わったかどうかチェック
-            if (isVideBrowserLoading != VideoBrowser.IsLoading)
+            if (isVideBrowserLoading != isLoading)
             {
                 // The flag is stored before dispatching, so each change in loading state is
                 // dispatched only once.
-                isVideBrowserLoading = VideoBrowser.IsLoading;
+                isVideBrowserLoading = isLoading;
                 //ロード状態変更時の処理
                 this.InvokeOnMainThread(() =>
                 {
@@ -250,7 +270,7 @@ namespace DogaRec
 
             // While a page is loading, the progress bar is refreshed on every tick, about ten
             // times a second.
-            if (VideoBrowser.IsLoading)
+            if (isLoading)
             {
                 this.InvokeOnMainThread(() =>
                 {
@@ -367,9 +387,9 @@ namespace DogaRec
                     var url = datadoc.Path;
                     try
                     {
-                        var navsePath = new NSUrl(url);
-                        // The path is stored only after the NSUrl is built, so a path the
-                        // constructor rejects is never saved.
+                        var navsePath = NSUrl.FromFilename(url);
+                        // The path is stored only after the NSUrl is built, so a path that
+                        // NSUrl rejects is never saved.
                         settings.SetString(url, "save_path");
                         InvokeOnMainThread(new Action(() => (SavePath).Url = navsePath));
                     }

@@ -229,6 +229,7 @@ namespace AppKit
         public NSViewController(IntPtr handle) : base(handle) { }
 
         public virtual void ViewDidLoad() { }
+        public virtual void ViewDidAppear() { }
         public virtual void ViewDidDisappear() { }
         public virtual NSObject RepresentedObject { get; set; }
         public virtual void PrepareForSegue(NSStoryboardSegue segue, NSObject sender) { }

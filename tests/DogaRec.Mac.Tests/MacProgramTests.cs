@@ -213,10 +213,11 @@ namespace DogaRec.Mac.Tests
             {
                 app.Send("type TextBoxVideoUrl not a url");
                 app.Send("click VideoUrlSearch:");
-                app.WaitFor("alert: エラー | URLが正しくありません。");
+                int i = app.WaitFor("alert: エラー | URLが正しくありません。");
+                app.WaitFor("ListVideoSearch.hidden = False", i);
                 app.Send("type TextBoxVideoUrl " + site.Url("audio.mpd"));
                 app.Send("click VideoUrlSearch:");
-                int i = app.WaitFor("ListVideoSearchResult[0].ColumnTitle = audio");
+                i = app.WaitFor("ListVideoSearchResult[0].ColumnTitle = audio", i);
                 app.Send("row 0 ColumnDownloadMusic");
                 i = app.WaitFor("VideoTitle.text = audio", i);
                 app.WaitFor("TextDownloadFinished.hidden = False", i);
@@ -229,11 +230,11 @@ namespace DogaRec.Mac.Tests
         {
             using (var app = new App(site))
             {
-                string chosen = Directory.CreateDirectory(Path.Combine(app.Home, "chosen")).FullName;
+                string chosen = Directory.CreateDirectory(Path.Combine(app.Home, "chosen フォルダ")).FullName;
                 app.Send("click SavePathClicked:");
                 app.WaitFor("open panel: ");
                 app.Send("folder " + chosen);
-                int i = app.WaitFor("SavePath.url = " + chosen);
+                int i = app.WaitFor("SavePath.url = " + new Uri(chosen).AbsoluteUri);
                 app.Send("click SavePathClicked:");
                 app.WaitFor("open panel: 保存先選択 | " + new Uri(chosen).AbsoluteUri, i);
                 app.Send("cancel");
@@ -253,5 +254,6 @@ namespace DogaRec.Mac.Tests
                 app.WaitFor("open: https://app.example/", i + 1);
             }
         }
+
     }
 }
