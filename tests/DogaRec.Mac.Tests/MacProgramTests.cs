@@ -255,5 +255,20 @@ namespace DogaRec.Mac.Tests
             }
         }
 
+        [Fact]
+        public void AbortStopsWorkStartedWithRunWork()
+        {
+            var worker = new DogaRec.Class.AbortableBackgroundWorker();
+            var started = new ManualResetEventSlim();
+            bool cancelled = false;
+            worker.DoWork += (s, e) => { started.Set(); Thread.Sleep(Timeout.Infinite); };
+            worker.RunWorkerCompleted += (s, e) => cancelled = e.Cancelled;
+            var thread = new Thread(() => worker.RunWork(null)) { IsBackground = true };
+            thread.Start();
+            started.Wait();
+            worker.Abort();
+            Assert.True(thread.Join(10000));
+            Assert.True(cancelled);
+        }
     }
 }

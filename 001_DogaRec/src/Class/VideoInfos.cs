@@ -72,9 +72,8 @@ namespace DogaRec.Class
             set
             {
                 _Filesize = value;
-                // Writes the backing field directly, so listeners get a "Filesize" notification
-                // but none for "FileSizeText".
-                _FileSizeText = GetFileSizeText(value);
+                // Set through FileSizeText, so listeners get a "FileSizeText" notification as well.
+                FileSizeText = GetFileSizeText(value);
                 OnPropertyChanged("Filesize");
             }
         }
@@ -287,10 +286,6 @@ namespace DogaRec.Class
             try
             {
                 base.OnDoWork(e);
-
-                // Cleared after normal completion so a later Abort does not hit this thread once
-                // the work is over.
-                workerThread = null;
             }
             catch(ThreadAbortException)
             {
@@ -299,11 +294,18 @@ namespace DogaRec.Class
                 // resetting it lets RunWork go on to raise RunWorkerCompleted.
                 Thread.ResetAbort(); //Prevents ThreadAbortException propagation
             }
+            finally
+            {
+                // Cleared however the work ends, so a later Abort does not hit this thread once
+                // the work is over.
+                workerThread = null;
+            }
         }
 
         public void Abort()
         {
-            if (base.IsBusy)
+            // Work started through RunWork leaves IsBusy false, so the recorded thread counts too.
+            if (base.IsBusy || workerThread != null)
             {
                 // Sets CancellationPending for handlers that poll it, before the thread itself is
                 // aborted.
