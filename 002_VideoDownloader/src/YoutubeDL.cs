@@ -366,7 +366,10 @@ namespace VideoDownloader
         public async void Download(VideoInfos videoinfos, string pathDownload, string metaOption = "",string loginId = "",string loginPwd = "")
         {
             // The cache is cleared before every download, so each download starts another process
-            // run first.
+            // run first. The stop flag and the process are reset before it, so a stop during the
+            // clear still counts for this download.
+            isDownloadCanceled = false;
+            process = new Process();
             await RemoveCacheAsync();
             if (videoinfos.MediaType == "MUSIC")
             {
@@ -452,7 +455,7 @@ namespace VideoDownloader
             }
         }
 
-        private void processStart(string option)
+        private void processStart(string option, bool retry = true)
         {
             if (!File.Exists(pathYoutubeDL))
             {
@@ -464,8 +467,8 @@ namespace VideoDownloader
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.UseShellExecute = false; 
                 process.StartInfo.RedirectStandardOutput = true;
-                // Handlers are added on every call. Because the field is reused, anything that
-                // runs processStart again on the same object adds further subscriptions.
+                // Handlers are added on every call; each download and each rerun gets a fresh
+                // Process, so they are attached once per process.
                 process.OutputDataReceived+=new DataReceivedEventHandler(processOutputDataReceived);
                 process.StartInfo.RedirectStandardError = true;
                 process.ErrorDataReceived += new DataReceivedEventHandler(processErrorDataReceived);
@@ -503,21 +506,21 @@ namespace VideoDownloader
                             }
                         }
                     }
-                    if (isPartExist)
+                    if (isPartExist && retry)
                     {
                         // A fresh Process is needed because a started and exited one cannot be
                         // started again. The handlers are attached again inside the recursive
-                        // call.
+                        // call, which does not rerun again.
                         process = new Process();
-                        processStart(option);
+                        processStart(option, false);
                     }
                     else
                     {
                         if (DownloadprogressChanged != null)
                         {
-                            // A finished run is reported only when the folder holds no .part file.
-                            // Any .part file there triggers another full run with the same
-                            // options, including one from another download.
+                            // A .part file in the folder, including one from another download,
+                            // triggers one more full run with the same options; after it the run
+                            // is reported finished.
                             DownloadprogressChanged(Videoinfos, "finished", "finished", 100, "", "", "", PathDownload);
                         }
                     }
@@ -753,13 +756,17 @@ namespace VideoDownloader
                     nicoDownloader.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(nicoDownloader_ProgressChanged);
                     nicoDownloader.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(nicoDownloader_RunWorkerCompleted);
 
-                    // Progress and completion arrive through the two handlers above. Exceptions
-                    // before this point are swallowed without any event.
+                    // Progress and completion arrive through the two handlers above. An exception
+                    // before this point is reported as Canceled.
                     nicoDownloader.RunWorkerAsync();
                 }
             }
             catch (Exception ex)
             {
+                if (DownloadprogressChanged != null)
+                {
+                    DownloadprogressChanged(Videoinfos, "Canceled", "Canceled", 0.0, "", "", "", PathDownload);
+                }
             }
         }
         public async void DownloadNicoVideo(VideoInfos videoinfos, string pathDownload, string metaOption = "", string loginId = "", string loginPwd = "")
@@ -798,6 +805,10 @@ namespace VideoDownloader
             }
             catch (Exception ex)
             {
+                if (DownloadprogressChanged != null)
+                {
+                    DownloadprogressChanged(Videoinfos, "Canceled", "Canceled", 0.0, "", "", "", PathDownload);
+                }
             }
         }
         /// <summary>
@@ -809,9 +820,8 @@ namespace VideoDownloader
 
         private void nicoDownloader_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            // Only cancellation is told apart. A run that ends with an error is still reported as
-            // finished below.
-            if (e.Cancelled)
+            // A cancelled run and one that ends with an error are both reported as Canceled.
+            if (e.Cancelled || e.Error != null)
             {
                 //中止された場合
                 if (DownloadprogressChanged != null)

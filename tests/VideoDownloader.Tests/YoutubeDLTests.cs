@@ -82,4 +82,42 @@ public class YoutubeDLTests
             Assert.DoesNotContain(Directory.GetFiles(server.DownloadFolder), f => f.EndsWith(".mp4"));
         }
     }
+
+    [Fact]
+    public void DownloadFinishesBesideAnOldPartFile()
+    {
+        using (var server = new ClipServer())
+        {
+            File.WriteAllText(Path.Combine(server.DownloadFolder, "earlier.mp4.part"), "x");
+            var ended = new ManualResetEventSlim();
+            var events = StartDownload(NewYoutubeDL(), server, new ManualResetEventSlim(), ended);
+            Assert.True(ended.Wait(30000));
+            Assert.Equal("finished", events.Last().task);
+        }
+    }
+
+    [Fact]
+    public void DownloadAfterAStopFinishes()
+    {
+        using (var server = new ClipServer())
+        {
+            var ydl = NewYoutubeDL();
+            ydl.StopDownload();
+            var ended = new ManualResetEventSlim();
+            var events = StartDownload(ydl, server, new ManualResetEventSlim(), ended);
+            Assert.True(ended.Wait(60000));
+            Assert.Equal("finished", events.Last().task);
+        }
+    }
+
+    [Fact]
+    public void NicoVideoDownloadsOfABadUrlEndAsCanceled()
+    {
+        var ydl = NewYoutubeDL();
+        var canceled = new CountdownEvent(2);
+        ydl.DownloadprogressChanged += (v, all, task, progress, max, size, eta, dir) => { if (task == "Canceled") canceled.Signal(); };
+        ydl.DownloadNicoVideo(new VideoInfos { VideoUrl = "not a url" }, Path.GetTempPath());
+        ydl.DownloadNicoVideoYouTubeDL(new VideoInfos { VideoUrl = "not a url" }, Path.GetTempPath());
+        Assert.True(canceled.Wait(10000));
+    }
 }
