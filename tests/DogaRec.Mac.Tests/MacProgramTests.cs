@@ -253,5 +253,51 @@ namespace DogaRec.Mac.Tests
                 app.WaitFor("open: https://app.example/", i + 1);
             }
         }
+
+        static DogaRec.Class.YouTubeDL NewYouTubeDL()
+        {
+            return new DogaRec.Class.YouTubeDL { pathYoutubeDL = "/usr/bin/yt-dlp", pathFfmpeg = "/usr/bin/ffmpeg" };
+        }
+
+        /// <summary>Downloads clip.html with ytd into a new folder, calling onProgress at its first progress line; the last report's task name.</summary>
+        string DownloadClip(DogaRec.Class.YouTubeDL ytd, Action onProgress = null)
+        {
+            string last = null;
+            var ended = new ManualResetEventSlim();
+            ytd.DownloadprogressChanged += (v, all, task, progress, max, size, eta, dir) =>
+            {
+                if (task == "download" && onProgress != null) { var once = onProgress; onProgress = null; once(); }
+                if ((task == "finished" || task == "Canceled") && !ended.IsSet) { last = task; ended.Set(); }
+            };
+            ytd.Download(new DogaRec.Class.VideoInfos { VideoUrl = site.Url("clip.html") }, Directory.CreateDirectory(Path.Combine(site.Root, Guid.NewGuid().ToString("N"))).FullName);
+            Assert.True(ended.Wait(60000));
+            return last;
+        }
+
+        [Fact]
+        public void DownloadAfterAStopFinishes()
+        {
+            var ytd = NewYouTubeDL();
+            ytd.StopDownload();
+            Assert.Equal("finished", DownloadClip(ytd));
+        }
+
+        [Fact]
+        public void LinkCheckDuringADownloadLetsItFinish()
+        {
+            var ytd = NewYouTubeDL();
+            Assert.Equal("finished", DownloadClip(ytd, () => ytd.CanDownload(site.Url("clip.html"))));
+        }
+
+        [Fact]
+        public void NicoVideoDownloadsOfABadUrlEndAsCanceled()
+        {
+            var ytd = NewYouTubeDL();
+            var canceled = new CountdownEvent(2);
+            ytd.DownloadprogressChanged += (v, all, task, progress, max, size, eta, dir) => { if (task == "Canceled") canceled.Signal(); };
+            ytd.DownloadNicoVideo(new DogaRec.Class.VideoInfos { VideoUrl = "not a url" }, site.Root);
+            ytd.DownloadNicoVideoYouTubeDL(new DogaRec.Class.VideoInfos { VideoUrl = "not a url" }, site.Root);
+            Assert.True(canceled.Wait(10000));
+        }
     }
 }

@@ -40,6 +40,7 @@ namespace DogaRec.Class
         public VideoInfos Videoinfos = new VideoInfos();
         public string PathDownload = "";
         Process process = new Process();
+        Process processCanDownload = new Process();
         bool isDownloadCanceled = false;
         bool canDownloadResultReceived = false;
         FileDownloader nicoDownloader;
@@ -88,26 +89,32 @@ namespace DogaRec.Class
                 option += " -u " + QuoteArgument(loginId) + " -p " + QuoteArgument(loginPwd);
             }
 
-            // Kills and disposes the previous process so its error handler cannot report into this
-            // check. This also sets the cancel flag, which a later download run on this object
-            // still sees.
-            StopProcess();
-            process.Dispose();
-            process = new Process();
-            process.StartInfo.CreateNoWindow = true;
-            process.StartInfo.UseShellExecute = false;
-            process.StartInfo.RedirectStandardOutput = false;
-            process.StartInfo.RedirectStandardError = true;
-            process.StartInfo.RedirectStandardInput = false;
+            // Kills and disposes the previous check's process so its error handler cannot report
+            // into this check. A check has a process of its own, so a download keeps running.
+            try
+            {
+                if (!processCanDownload.HasExited)
+                    processCanDownload.Kill();
+            }
+            catch
+            {
+            }
+            processCanDownload.Dispose();
+            processCanDownload = new Process();
+            processCanDownload.StartInfo.CreateNoWindow = true;
+            processCanDownload.StartInfo.UseShellExecute = false;
+            processCanDownload.StartInfo.RedirectStandardOutput = false;
+            processCanDownload.StartInfo.RedirectStandardError = true;
+            processCanDownload.StartInfo.RedirectStandardInput = false;
             // The handler is attached to the new Process object, so it is never attached twice.
-            process.ErrorDataReceived += new DataReceivedEventHandler(Process_ErrorDataReceived);
-            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            process.StartInfo.FileName = pathYoutubeDL;
-            process.StartInfo.Arguments = option;
+            processCanDownload.ErrorDataReceived += new DataReceivedEventHandler(Process_ErrorDataReceived);
+            processCanDownload.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            processCanDownload.StartInfo.FileName = pathYoutubeDL;
+            processCanDownload.StartInfo.Arguments = option;
             // Reset before Start so the first stderr line of this run is the one reported.
             canDownloadResultReceived = false;
-            process.Start();
-            process.BeginErrorReadLine();
+            processCanDownload.Start();
+            processCanDownload.BeginErrorReadLine();
         }
 
         void Process_ErrorDataReceived(object sender, DataReceivedEventArgs e)
@@ -273,6 +280,10 @@ namespace DogaRec.Class
         /// </summary>
         public async void Download(VideoInfos videoinfos, string pathDownload, string metaOption = "", string loginId = "", string loginPwd = "")
         {
+            // The stop flag and the process are reset first, so a stop during the cache clear
+            // still counts for this download.
+            isDownloadCanceled = false;
+            process = new Process();
             //remove cachewait
             await RemoveCacheAsync();
 
@@ -400,8 +411,8 @@ namespace DogaRec.Class
                 
             try
             {
-                // Handlers are added to the shared process every time, so reusing the same object
-                // after an earlier download makes each line fire more than once.
+                // Handlers are added every time; each download gets a fresh process from Download,
+                // so they are attached once per process.
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
@@ -416,8 +427,8 @@ namespace DogaRec.Class
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 process.WaitForExit();
-                // The flag is never cleared here, so after one StopProcess or StopDownload, later
-                // runs are reported as Canceled.
+                // The flag is cleared when Download starts, so only a stop during this download
+                // reports it as Canceled.
                 if (isDownloadCanceled)
                 {
                     DownloadprogressChanged?.Invoke(Videoinfos, "Canceled", "Canceled", 0, "", "", "", PathDownload);
@@ -651,7 +662,7 @@ namespace DogaRec.Class
             }
             catch(Exception ex)
             {
-
+                DownloadprogressChanged?.Invoke(Videoinfos, "Canceled", "Canceled", 0, "", "", "", PathDownload);
             }
         }
 
@@ -680,17 +691,16 @@ namespace DogaRec.Class
             }
             catch (Exception ex)
             {
-
+                DownloadprogressChanged?.Invoke(Videoinfos, "Canceled", "Canceled", 0, "", "", "", PathDownload);
             }
         }
 
         /// <summary>
-        /// e.Cancelled is true only when the worker was cancelled; an error is still reported as
-        /// finished.
+        /// A cancelled worker and one that ends with an error are both reported as Canceled.
         /// </summary>
         void nicoDownloader_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            if (e.Cancelled || e.Error != null)
             {
                 DownloadprogressChanged?.Invoke(Videoinfos, "Canceled", "Canceled", 0, "", "", "", PathDownload);
             }
