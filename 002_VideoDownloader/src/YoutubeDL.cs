@@ -448,6 +448,10 @@ namespace VideoDownloader
             catch
             {
             }
+            if (nicoDownloader != null)
+            {
+                nicoDownloader.CancelAsync();
+            }
             if (DownloadprogressChanged != null)
             {
                 // Raised immediately, without waiting for the process to end.
@@ -732,7 +736,7 @@ namespace VideoDownloader
             {
                 NicoVideo nv = new NicoVideo(loginId, loginPwd);
                 nv.MessageEvent += new NicoVideo.MessageMethodDelegate(ShowStatus);
-                // An empty id means no download starts and no event is raised.
+                // An empty id means no download starts, and it is reported as Canceled.
                 var videoId = nv.GetId(new Uri(Videoinfos.VideoUrl));
 
                 if (!string.IsNullOrEmpty(videoId))
@@ -759,6 +763,10 @@ namespace VideoDownloader
                     // Progress and completion arrive through the two handlers above. An exception
                     // before this point is reported as Canceled.
                     nicoDownloader.RunWorkerAsync();
+                }
+                else if (DownloadprogressChanged != null)
+                {
+                    DownloadprogressChanged(Videoinfos, "Canceled", "Canceled", 0.0, "", "", "", PathDownload);
                 }
             }
             catch (Exception ex)
@@ -801,6 +809,10 @@ namespace VideoDownloader
                     nicoDownloader.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(nicoDownloader_RunWorkerCompleted);
 
                     nicoDownloader.RunWorkerAsync();
+                }
+                else if (DownloadprogressChanged != null)
+                {
+                    DownloadprogressChanged(Videoinfos, "Canceled", "Canceled", 0.0, "", "", "", PathDownload);
                 }
             }
             catch (Exception ex)

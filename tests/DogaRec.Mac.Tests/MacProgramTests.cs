@@ -289,14 +289,16 @@ namespace DogaRec.Mac.Tests
             Assert.Equal("finished", DownloadClip(ytd, () => ytd.CanDownload(site.Url("clip.html"))));
         }
 
-        [Fact]
-        public void NicoVideoDownloadsOfABadUrlEndAsCanceled()
+        [Theory]
+        [InlineData("not a url")]
+        [InlineData("http://127.0.0.1/page.html")]
+        public void NicoVideoDownloadsOfAUrlWithoutAVideoIdEndAsCanceled(string url)
         {
             var ytd = NewYouTubeDL();
             var canceled = new CountdownEvent(2);
             ytd.DownloadprogressChanged += (v, all, task, progress, max, size, eta, dir) => { if (task == "Canceled") canceled.Signal(); };
-            ytd.DownloadNicoVideo(new DogaRec.Class.VideoInfos { VideoUrl = "not a url" }, site.Root);
-            ytd.DownloadNicoVideoYouTubeDL(new DogaRec.Class.VideoInfos { VideoUrl = "not a url" }, site.Root);
+            ytd.DownloadNicoVideo(new DogaRec.Class.VideoInfos { VideoUrl = url }, site.Root);
+            ytd.DownloadNicoVideoYouTubeDL(new DogaRec.Class.VideoInfos { VideoUrl = url }, site.Root);
             Assert.True(canceled.Wait(10000));
         }
     }

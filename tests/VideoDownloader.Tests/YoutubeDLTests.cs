@@ -110,14 +110,16 @@ public class YoutubeDLTests
         }
     }
 
-    [Fact]
-    public void NicoVideoDownloadsOfABadUrlEndAsCanceled()
+    [Theory]
+    [InlineData("not a url")]
+    [InlineData("http://127.0.0.1/page.html")]
+    public void NicoVideoDownloadsOfAUrlWithoutAVideoIdEndAsCanceled(string url)
     {
         var ydl = NewYoutubeDL();
         var canceled = new CountdownEvent(2);
         ydl.DownloadprogressChanged += (v, all, task, progress, max, size, eta, dir) => { if (task == "Canceled") canceled.Signal(); };
-        ydl.DownloadNicoVideo(new VideoInfos { VideoUrl = "not a url" }, Path.GetTempPath());
-        ydl.DownloadNicoVideoYouTubeDL(new VideoInfos { VideoUrl = "not a url" }, Path.GetTempPath());
+        ydl.DownloadNicoVideo(new VideoInfos { VideoUrl = url }, Path.GetTempPath());
+        ydl.DownloadNicoVideoYouTubeDL(new VideoInfos { VideoUrl = url }, Path.GetTempPath());
         Assert.True(canceled.Wait(10000));
     }
 }

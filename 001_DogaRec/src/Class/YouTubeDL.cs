@@ -397,6 +397,7 @@ namespace DogaRec.Class
             catch
             {
             }
+            nicoDownloader?.CancelAsync();
             // Raises Canceled right away; processStart raises Canceled again when the killed
             // process exits.
             DownloadprogressChanged?.Invoke(Videoinfos, "Canceled", "Canceled", 0, "", "", "", PathDownload);
@@ -659,6 +660,10 @@ namespace DogaRec.Class
                     nicoDownloader.RunWorkerCompleted += nicoDownloader_RunWorkerCompleted;
                     nicoDownloader.RunWorkerAsync();
                 }
+                else
+                {
+                    DownloadprogressChanged?.Invoke(Videoinfos, "Canceled", "Canceled", 0, "", "", "", PathDownload);
+                }
             }
             catch(Exception ex)
             {
@@ -687,6 +692,10 @@ namespace DogaRec.Class
                     nicoDownloader.ProgressChanged += nicoDownloader_ProgressChanged;
                     nicoDownloader.RunWorkerCompleted += nicoDownloader_RunWorkerCompleted;
                     nicoDownloader.RunWorkerAsync();
+                }
+                else
+                {
+                    DownloadprogressChanged?.Invoke(Videoinfos, "Canceled", "Canceled", 0, "", "", "", PathDownload);
                 }
             }
             catch (Exception ex)
