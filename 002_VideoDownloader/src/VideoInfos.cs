@@ -221,14 +221,14 @@ namespace VideoDownloader
         /// </summary>
         private String GetFileSizeText(Int64 bytes)
         {
-            var baseee = 1073741824L;
-            var gb = (Double)bytes / baseee;
+            var bytesPerGb = 1073741824L;
+            var gb = (Double)bytes / bytesPerGb;
             gb = Math.Round(gb, 1, MidpointRounding.AwayFromZero);
             // The remainder keeps the sign of bytes, and whenever gb is under 1 it equals bytes.
-            var gbto = bytes % baseee;
-            var gbtomb = (Double)gbto / (baseee / 1024);
+            var gbto = bytes % bytesPerGb;
+            var gbtomb = (Double)gbto / (bytesPerGb / 1024);
             gbtomb = Math.Round(gbtomb, 1, MidpointRounding.AwayFromZero);
-            var mbto = gbto % (baseee / 1024);
+            var mbto = gbto % (bytesPerGb / 1024);
             var mbtokb = (Double)mbto / 1024;
             mbtokb = Math.Round(mbtokb, 1, MidpointRounding.AwayFromZero);
             string result = bytes.ToString();
