@@ -25,7 +25,7 @@ namespace VideoDownloader
         private bool isGetVideoInfosCanceled = false;
 
         /// <summary>
-        /// 画像のダウンロードを管理するオブジェクト
+        /// ニコニコ動画のダウンロードを管理するオブジェクト
         /// </summary>
         private FileDownloader nicoDownloader;
 
@@ -887,13 +887,12 @@ namespace VideoDownloader
                 // "50.00 MB".
                 var maxSize = (nicoDownloader.FileSize / 1024.0f / 1024.0f).ToString("#.#0") + " MB";
                 var downloadedSize = "";
-                var eta_str = eta;
 
                 if (DownloadprogressChanged != null)
                 {
                     // Unlike the yt-dlp path, the raw line slot carries the task name here, and
                     // downloadedSize stays empty.
-                    DownloadprogressChanged(Videoinfos, taskname, taskname, progress, maxSize, downloadedSize, eta_str, PathDownload);
+                    DownloadprogressChanged(Videoinfos, taskname, taskname, progress, maxSize, downloadedSize, eta, PathDownload);
                 }
 
             }
