@@ -194,7 +194,7 @@ namespace DogaRec.Common
                 pd.Title = "変換中";//控えめに
                 pd.TitleTextBlock.Text = "変換中";
                 pd.ShowInTaskbar = false;
-                pd.PrograssText.Text = Path.GetFileNameWithoutExtension(this.outfile) + "を変換中";
+                pd.ProgressText.Text = Path.GetFileNameWithoutExtension(this.outfile) + "を変換中";
                 // Closing the dialog by hand counts as cancelling: the handler kills ffmpeg and
                 // marks the output for deletion.
                 pd.Closed += new EventHandler(ProgressDialog_Closed);

@@ -879,7 +879,7 @@ namespace DogaRec.UI.Pages.Library
                             break;
                         }
 
-                        pd.PrograssText.Text = "[" + cnt + "/" + cntall + "] " + Path.GetFileNameWithoutExtension(filePath) + "をインポート";
+                        pd.ProgressText.Text = "[" + cnt + "/" + cntall + "] " + Path.GetFileNameWithoutExtension(filePath) + "をインポート";
                         pd.ProgressBar.Value = cnt;
                         // Each import is awaited before the next starts, and the library is
                         // reloaded after each one, so the list grows visibly as files are added.
@@ -910,7 +910,7 @@ namespace DogaRec.UI.Pages.Library
                     pd.Closed += (s, e) => { this.isImportDirectoryCanceled = true; };
 
                     pd.TitleTextBlock.Text = "ファイルインポート";
-                    pd.PrograssText.Text = "音声ファイルを検索中";
+                    pd.ProgressText.Text = "音声ファイルを検索中";
                     pd.Show();
 
                     // All matching files under every chosen folder, including subfolders, are
@@ -944,7 +944,7 @@ namespace DogaRec.UI.Pages.Library
                         {
                             break;
                         }
-                        pd.PrograssText.Text = "[" + cnt + "/" + cntall + "] " + Path.GetFileNameWithoutExtension(filePath) + "をインポート";
+                        pd.ProgressText.Text = "[" + cnt + "/" + cntall + "] " + Path.GetFileNameWithoutExtension(filePath) + "をインポート";
                         pd.ProgressBar.Value = cnt;
                         await this.ImportFileAsync(filePath);
                         ResetMusicLibrary();

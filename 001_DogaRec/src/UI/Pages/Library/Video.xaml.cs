@@ -1254,7 +1254,7 @@ namespace DogaRec.UI.Pages.Library
                             break;
                         }
 
-                        pd.PrograssText.Text = "[" + cnt.ToString() + "/" + cntall.ToString() + "] " + Path.GetFileNameWithoutExtension(filename) + "をインポート";
+                        pd.ProgressText.Text = "[" + cnt.ToString() + "/" + cntall.ToString() + "] " + Path.GetFileNameWithoutExtension(filename) + "をインポート";
                         pd.ProgressBar.Value = cnt;
                         await ImportFileAsync(filename);
                         // The list is reloaded after every file, so imported items appear while
@@ -1289,7 +1289,7 @@ namespace DogaRec.UI.Pages.Library
                             this.isImportDirectoryCanceled = true;  //キャンセルされた場合
                         });
                         pd.TitleTextBlock.Text = "ファイルインポート";
-                        pd.PrograssText.Text = "動画ファイルを検索中";
+                        pd.ProgressText.Text = "動画ファイルを検索中";
                         pd.Show();
 
                         List<string> filenames = new List<string>();
@@ -1313,7 +1313,7 @@ namespace DogaRec.UI.Pages.Library
                                 break;
                             }
 
-                            pd.PrograssText.Text = "[" + cnt.ToString() + "/" + cntall.ToString() + "] " + Path.GetFileNameWithoutExtension(filename) + "をインポート";
+                            pd.ProgressText.Text = "[" + cnt.ToString() + "/" + cntall.ToString() + "] " + Path.GetFileNameWithoutExtension(filename) + "をインポート";
                             pd.ProgressBar.Value = cnt;
                             await ImportFileAsync(filename);
                             ResetVideoLibrary();
