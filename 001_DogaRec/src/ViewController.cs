@@ -183,7 +183,7 @@ namespace DogaRec
             VideoListTableDataSource list = new VideoListTableDataSource();
             foreach (VideoInfos info in videoinfosList)
             {
-                list.Products.Add(info);
+                list.Videos.Add(info);
             }
 
             ListVideoSearchResult.DataSource = list;
@@ -381,17 +381,17 @@ namespace DogaRec
             {
                 // Files are disabled and multiple selection is not enabled, so the first URL is
                 // the chosen folder.
-                var datadoc = openPanel.Urls[0];
-                if (datadoc != null)
+                var selectedUrl = openPanel.Urls[0];
+                if (selectedUrl != null)
                 {
-                    var url = datadoc.Path;
+                    var selectedPath = selectedUrl.Path;
                     try
                     {
-                        var navsePath = NSUrl.FromFilename(url);
+                        var selectedFolderUrl = NSUrl.FromFilename(selectedPath);
                         // The path is stored only after the NSUrl is built, so a path that
                         // NSUrl rejects is never saved.
-                        settings.SetString(url, "save_path");
-                        InvokeOnMainThread(new Action(() => (SavePath).Url = navsePath));
+                        settings.SetString(selectedPath, "save_path");
+                        InvokeOnMainThread(new Action(() => (SavePath).Url = selectedFolderUrl));
                     }
                     catch
                     {
@@ -585,7 +585,7 @@ namespace DogaRec
         /// <param name="webView">Web view.</param>
         /// <param name="navigation">Navigation.</param>
         [Export("webView:didCommitNavigation:")]
-        public virtual void DidCommitNavigation(WKWebView webview, WKNavigation navigation)
+        public virtual void DidCommitNavigation(WKWebView webView, WKNavigation navigation)
         {
             //前に戻れるかどうか
             if (VideoBrowser.CanGoBack)

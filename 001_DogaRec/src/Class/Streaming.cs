@@ -59,10 +59,10 @@ namespace DogaRec.Class
 
                 PathFileDirectory = pathDownload;
 
-                var filename = Path.GetDirectoryName(path);
-                if (!Directory.Exists(filename))
+                var directory = Path.GetDirectoryName(path);
+                if (!Directory.Exists(directory))
                 {
-                    Directory.CreateDirectory(filename);
+                    Directory.CreateDirectory(directory);
                 }
                 RecProcessStart(option);
             }
@@ -87,10 +87,10 @@ namespace DogaRec.Class
 
                 PathFileDirectory = pathDownload;
 
-                var filename = Path.GetDirectoryName(path);
-                if (!Directory.Exists(filename))
+                var directory = Path.GetDirectoryName(path);
+                if (!Directory.Exists(directory))
                 {
-                    Directory.CreateDirectory(filename);
+                    Directory.CreateDirectory(directory);
                 }
                 RecProcessStart(option);
             }

@@ -200,35 +200,35 @@ namespace DogaRec.Class
 
 			// For example, 1,610,612,736 bytes gives 1.5 and "1.5 GB", and 5,242,880 bytes gives 0
 			// here, then 5 below, and "5 MB".
-			double tbvalue = bytes / (1024.0 * 1024 * 1024);
+			double gbValue = bytes / (1024.0 * 1024 * 1024);
 			// Rounding comes before the >= 1 test, so 1,030,000,000 bytes (0.959) becomes 1.0 and
 			// shows "1 GB".
-			tbvalue = Math.Round(tbvalue, 1, MidpointRounding.AwayFromZero);
-			double tbvalueremender = bytes % (1024 * 1024 * 1024);
+			gbValue = Math.Round(gbValue, 1, MidpointRounding.AwayFromZero);
+			double gbRemainder = bytes % (1024 * 1024 * 1024);
 
-			double gbvalue = tbvalueremender / (1024 * 1024);
-			gbvalue = Math.Round(gbvalue, 1, MidpointRounding.AwayFromZero);
-			double gbvalueremender = tbvalueremender % (1024 * 1024);
+			double mbValue = gbRemainder / (1024 * 1024);
+			mbValue = Math.Round(mbValue, 1, MidpointRounding.AwayFromZero);
+			double mbRemainder = gbRemainder % (1024 * 1024);
 
-			double mbvalue = gbvalueremender / 1024;
-			mbvalue = Math.Round(mbvalue, 1, MidpointRounding.AwayFromZero);
+			double kbValue = mbRemainder / 1024;
+			kbValue = Math.Round(kbValue, 1, MidpointRounding.AwayFromZero);
 
 			// When every value is under 1 after rounding, for example 500 bytes or a negative
 			// size, the raw byte count is returned with no unit.
 			string filesizestring = bytes.ToString();
-			if (tbvalue >= 1)
+			if (gbValue >= 1)
 			{
 				// double.ToString uses the current culture, so the decimal separator can differ by
 				// locale.
-				filesizestring = tbvalue.ToString() + " GB";
+				filesizestring = gbValue.ToString() + " GB";
 			}
-			else if (gbvalue >= 1)
+			else if (mbValue >= 1)
 			{
-				filesizestring = gbvalue.ToString() + " MB";
+				filesizestring = mbValue.ToString() + " MB";
 			}
-			else if (mbvalue >= 1)
+			else if (kbValue >= 1)
 			{
-				filesizestring = mbvalue.ToString() + " KB";
+				filesizestring = kbValue.ToString() + " KB";
 			}
 
 			return filesizestring;

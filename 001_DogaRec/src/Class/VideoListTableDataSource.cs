@@ -8,7 +8,7 @@ namespace DogaRec.Class
     /// </summary>
     public class VideoListTableDataSource : NSTableViewDataSource
     {
-        public List<VideoInfos> Products = new List<VideoInfos>();
+        public List<VideoInfos> Videos = new List<VideoInfos>();
 
         public VideoListTableDataSource()
         {
@@ -16,7 +16,7 @@ namespace DogaRec.Class
 
         public override nint GetRowCount(NSTableView tableView)
         {
-            return Products.Count;
+            return Videos.Count;
         }
     }
 }

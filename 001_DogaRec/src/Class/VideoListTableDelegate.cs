@@ -18,7 +18,7 @@ namespace DogaRec.Class
 
         public override NSView GetViewForItem(NSTableView tableView, NSTableColumn tableColumn, nint row)
         {
-            var info = dataSource.Products[(int)row];
+            var info = dataSource.Videos[(int)row];
             switch (tableColumn.Identifier)
             {
                 case "ColumnDownloadVideo":

@@ -660,10 +660,10 @@ namespace DogaRec.Class
                     var thumbinfo = await nv.GetThumbinfoAsync(id);
                     // The cookie and the video URL come from the thumbinfo; the saved name is the
                     // trimmed title plus the movie type, escaped by SpecialChars.
-                    var cookc = nv.GetCookie(thumbinfo.video_id, thumbinfo.DownloadUrl, pathDownload, thumbinfo.title.Trim() + "." + thumbinfo.movie_type);
-                    var urlc = nv.GetVideoUrl(thumbinfo.video_id);
+                    var cookies = nv.GetCookie(thumbinfo.video_id, thumbinfo.DownloadUrl, pathDownload, thumbinfo.title.Trim() + "." + thumbinfo.movie_type);
+                    var videoUrl = nv.GetVideoUrl(thumbinfo.video_id);
 
-                    nicoDownloader = new FileDownloader(urlc, pathDownload, SpecialChars.EscapeTitleString(thumbinfo.title.Trim()) + "." + thumbinfo.movie_type, cookc);
+                    nicoDownloader = new FileDownloader(videoUrl, pathDownload, SpecialChars.EscapeTitleString(thumbinfo.title.Trim()) + "." + thumbinfo.movie_type, cookies);
 
                     nicoDownloader.ProgressChanged += nicoDownloader_ProgressChanged;
                     nicoDownloader.RunWorkerCompleted += nicoDownloader_RunWorkerCompleted;
@@ -693,10 +693,10 @@ namespace DogaRec.Class
                 if (!string.IsNullOrEmpty(id))
                 {
                     var thumbinfo = await nv.GetThumbinfoAsync(id);
-                    var cookc = nv.GetCookie(thumbinfo.video_id, thumbinfo.DownloadUrl, pathDownload, thumbinfo.title.Trim() + "." + thumbinfo.movie_type);
-                    var urlc = nv.GetVideoUrl(thumbinfo.video_id);
+                    var cookies = nv.GetCookie(thumbinfo.video_id, thumbinfo.DownloadUrl, pathDownload, thumbinfo.title.Trim() + "." + thumbinfo.movie_type);
+                    var videoUrl = nv.GetVideoUrl(thumbinfo.video_id);
 
-                    nicoDownloader = new FileDownloader(urlc, pathDownload, SpecialChars.EscapeTitleString(thumbinfo.title.Trim()) + "." + thumbinfo.movie_type, cookc);
+                    nicoDownloader = new FileDownloader(videoUrl, pathDownload, SpecialChars.EscapeTitleString(thumbinfo.title.Trim()) + "." + thumbinfo.movie_type, cookies);
 
                     nicoDownloader.ProgressChanged += nicoDownloader_ProgressChanged;
                     nicoDownloader.RunWorkerCompleted += nicoDownloader_RunWorkerCompleted;
@@ -740,7 +740,7 @@ namespace DogaRec.Class
                 ShowStatus((e.ProgressPercentage > 100 ? 100 : e.ProgressPercentage).ToString());
 
                 ShowStatus("File Downloader - " + e.ProgressPercentage.ToString() + " %");
-                string str = string.Format(new FileSizeFormatProvider(), "{0:s}",
+                string speedText = string.Format(new FileSizeFormatProvider(), "{0:s}",
                     nicoDownloader.DownloadSpeed);
 
                 TimeSpan t = TimeSpan.FromSeconds(nicoDownloader.ETA);
@@ -756,7 +756,7 @@ namespace DogaRec.Class
                     remainTime = t.ToString(@"mm\:ss");
                 }
 
-                ShowStatus(str + remainTime);
+                ShowStatus(speedText + remainTime);
 
                 string taskname = "download";
                 double progress = e.ProgressPercentage > 100 ? 100 : e.ProgressPercentage;
@@ -764,8 +764,7 @@ namespace DogaRec.Class
                 // "#" gives no leading zero, e.g. ".50 MB".
                 string filesize = (nicoDownloader.FileSize / 1024f / 1024f).ToString("#.#0") + " MB";
                 string downloadSize = "";
-                string eta = remainTime;
-                DownloadprogressChanged?.Invoke(Videoinfos, taskname, taskname, progress, filesize, downloadSize, eta, PathDownload);
+                DownloadprogressChanged?.Invoke(Videoinfos, taskname, taskname, progress, filesize, downloadSize, remainTime, PathDownload);
                 return;
             }
             catch (Exception ex)
