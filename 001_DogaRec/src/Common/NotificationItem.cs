@@ -132,7 +132,7 @@ namespace DogaRec.Common
                     item.imgtype = row["imgtype"].ToString();
                     // A string is always passed here, so an empty or unknown type gives a null
                     // imageSrc. The loader image is used only for a null argument.
-                    item.imageSrc = GetImageSouce(row["imgtype"].ToString());
+                    item.imageSrc = GetImageSource(row["imgtype"].ToString());
                 }
 
                 if (row["acttype"] != null)
@@ -187,7 +187,7 @@ namespace DogaRec.Common
         /// </summary>
         /// <param name="imgtype"></param>
         /// <returns></returns>
-        private static Uri GetImageSouce(string imgtype)
+        private static Uri GetImageSource(string imgtype)
         {
             Uri uri = null;
             // Pack URI into the DogaRec assembly's resources. Image paths are relative to the
@@ -246,16 +246,16 @@ namespace DogaRec.Common
         /// <summary>
         /// 相対時間変換
         /// </summary>
-        /// <param name="timespan"></param>
+        /// <param name="timestamp"></param>
         /// <returns></returns>
-        public static string GetTimeText(string timespan)
+        public static string GetTimeText(string timestamp)
         {
             string ret = "";
 
             DateTime result;
             // Unparsable text returns an empty string. Parsing follows the current culture, and
             // the result is compared with local time.
-            if (DateTime.TryParse(timespan, out result))
+            if (DateTime.TryParse(timestamp, out result))
             {
                 TimeSpan ts = DateTime.Now - result;
 

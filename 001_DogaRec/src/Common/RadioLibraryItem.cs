@@ -12,7 +12,7 @@ namespace DogaRec.Common
 		public string duration { get; set; }
 		public string service { get; set; }
 		public string station { get; set; }
-		public string statonName { get; set; }
+		public string stationName { get; set; }
 		public string description { get; set; }
 		public string pfm { get; set; }
 		public string extra { get; set; }

@@ -287,12 +287,12 @@ namespace DogaRec.DB.Sqlite
         /// </summary>
         public DataView GetTagsByCategoryId(string table, string categoryId, int mediaType, string limit = "10", string[] tagIds = null)
         {
-            string[] librarys = null;
+            string[] mediaIds = null;
             // GetMediaIdByTagId runs before this method opens its own connection, so it manages
             // the connection by itself when none is shared.
             if (tagIds != null && tagIds.Length > 0)
             {
-                librarys = this.GetMediaIdByTagId(table, tagIds, categoryId);
+                mediaIds = this.GetMediaIdByTagId(table, tagIds, categoryId);
             }
 
             DataView res;
@@ -315,14 +315,14 @@ namespace DogaRec.DB.Sqlite
                 sql += " AND";
                 sql += " TAGMAP.mediatype = " + mediaType;
 
-                // If no media carries all the selected tags, librarys is empty and this filter is
+                // If no media carries all the selected tags, mediaIds is empty and this filter is
                 // dropped, so the count then covers every tag in the category.
-                if (librarys != null && librarys.Length > 0)
+                if (mediaIds != null && mediaIds.Length > 0)
                 {
                     sql += " AND";
                     sql += " TAGMAP.media_id IN (";
 
-                    for (int i = 0; i < librarys.Length; i++)
+                    for (int i = 0; i < mediaIds.Length; i++)
                     {
                         if (i != 0)
                         {
@@ -331,7 +331,7 @@ namespace DogaRec.DB.Sqlite
                         // Each media id gets its own numbered parameter (@media0, @media1, ...)
                         // because a single parameter cannot bind a list for IN.
                         sql += "@media" + i;
-                        command.Parameters.AddWithValue("@media" + i, librarys[i]);
+                        command.Parameters.AddWithValue("@media" + i, mediaIds[i]);
                     }
                     sql += ")";
                 }
@@ -408,7 +408,7 @@ namespace DogaRec.DB.Sqlite
             return res;
         }
 
-        public int GetCntTagy(string table, string tagId)
+        public int GetCntTag(string table, string tagId)
         {
             int cnt = 0;
             bool isClose = false;
@@ -442,7 +442,7 @@ namespace DogaRec.DB.Sqlite
         /// </summary>
         public string[] GetMediaIdByTagId(string table, string[] tagId, string categoryId = null)
         {
-            List<string> librarys = new List<string>();
+            List<string> mediaIds = new List<string>();
 
             bool isClose = false;
             if (connection == null)
@@ -493,7 +493,7 @@ namespace DogaRec.DB.Sqlite
 
                 foreach (DataRowView row in ds.Tables[0].DefaultView)
                 {
-                    librarys.Add(row["id"].ToString());
+                    mediaIds.Add(row["id"].ToString());
                 }
             }
 
@@ -502,7 +502,7 @@ namespace DogaRec.DB.Sqlite
                 this.ConnectionClose();
             }
 
-            return librarys.ToArray();
+            return mediaIds.ToArray();
         }
 
         /// <summary>
@@ -526,7 +526,7 @@ namespace DogaRec.DB.Sqlite
                 // the same way. Two spaces in a row produce an empty word, which matches
                 // everything through '%' || '' || '%'.
                 words = words.Replace('　', ' ');
-                string[] tags = words.Split(' ');
+                string[] keywords = words.Split(' ');
 
                 string sql = "";
                 sql += "SELECT *";
@@ -535,7 +535,7 @@ namespace DogaRec.DB.Sqlite
                 sql += " FROM (" + table + " as MEDIA LEFT JOIN TAGMAP ON MEDIA.id = TAGMAP.media_id) LEFT JOIN TAG ON TAG.id = TAGMAP.tag_id";
                 sql += " WHERE";
                 sql += " (";
-                for (int i = 0; i < tags.Length; i++)
+                for (int i = 0; i < keywords.Length; i++)
                 {
                     if (i != 0)
                     {
@@ -545,12 +545,12 @@ namespace DogaRec.DB.Sqlite
                     // field. The LIKE pattern is built in SQL around a bound parameter, so the
                     // word is not spliced into the SQL text.
                     sql += " MEDIA.title || ' ' || MEDIA.description LIKE '%' || @word" + i + " || '%'";
-                    command.Parameters.AddWithValue("@word" + i, tags[i]);
+                    command.Parameters.AddWithValue("@word" + i, keywords[i]);
                 }
                 sql += ")";
                 sql += " OR";
                 sql += " (";
-                for (int i = 0; i < tags.Length; i++)
+                for (int i = 0; i < keywords.Length; i++)
                 {
                     if (i != 0)
                     {
@@ -1126,7 +1126,7 @@ namespace DogaRec.DB.Sqlite
         {
             this.ClearTagsByMediaId(libraryId, mediaType);
 
-            long tagy_id = 0;
+            long tagId = 0;
 
             for (int i = 0; i < tags.Length; i++)
             {
@@ -1134,14 +1134,14 @@ namespace DogaRec.DB.Sqlite
                 // with no tags.
                 if (!string.IsNullOrEmpty(tags[i]))
                 {
-                    tagy_id = this.GetTagId(tags[i], mediaType);
+                    tagId = this.GetTagId(tags[i], mediaType);
                     // 0 means no TAG row of this media type has that name yet, so one is created
                     // and its new id is used.
-                    if (tagy_id == 0)
+                    if (tagId == 0)
                     {
-                        tagy_id = this.AddTagDb(tags[i], mediaType);
+                        tagId = this.AddTagDb(tags[i], mediaType);
                     }
-                    this.AddTagMapDb(libraryId, tagy_id, mediaType);
+                    this.AddTagMapDb(libraryId, tagId, mediaType);
                 }
             }
         }
