@@ -210,32 +210,32 @@ namespace DogaRec.Common
         /// 動画スナップショットを切り出す
         /// </summary>
         /// <param name="originalfile"></param>
-        /// <param name="imagelfile"></param>
+        /// <param name="imageFile"></param>
         /// <param name="width"></param>
         /// <param name="height"></param>
         /// <param name="ss">スナップショットの時間。最初の開始時間からの経過時間を秒で指定する</param>
-        public async Task MakeSnapShotAsync(string originalfile, string imagelfile, string width, string height, string ss)
+        public async Task MakeSnapShotAsync(string originalfile, string imageFile, string width, string height, string ss)
         {
             await Task.Run(() =>
             {
-                MakeSnapShot(originalfile, imagelfile, width, height, ss);
+                MakeSnapShot(originalfile, imageFile, width, height, ss);
             });
         }
         /// <summary>
         /// 動画スナップショットを切り出す
         /// </summary>
         /// <param name="originalfile"></param>
-        /// <param name="imagelfile"></param>
+        /// <param name="imageFile"></param>
         /// <param name="width"></param>
         /// <param name="height"></param>
         /// <param name="ss">スナップショットの時間。最初の開始時間からの経過時間を秒で指定する</param>
-        public void MakeSnapShot(string originalfile, string imagelfile, string width, string height, string ss)
+        public void MakeSnapShot(string originalfile, string imageFile, string width, string height, string ss)
         {
             if (!File.Exists(originalfile)) { return; }
 
             try
             {
-                var dirpath = System.IO.Path.GetDirectoryName(imagelfile);
+                var dirpath = System.IO.Path.GetDirectoryName(imageFile);
                 // The directory is created only when nothing of that name exists, so an existing
                 // file of that name is left alone.
                 if (!Directory.Exists(dirpath) && !File.Exists(dirpath))
@@ -253,7 +253,7 @@ namespace DogaRec.Common
                 options += " -vcodec mjpeg";
                 options += " -s " + width + "x" + height;
                 options += " -vframes 1";
-                options += " \"" + imagelfile + "\"";
+                options += " \"" + imageFile + "\"";
 
                 this.Execute(options);
             }
@@ -648,7 +648,7 @@ namespace DogaRec.Common
                 {
                     // One-shot timer for timed captures: 30 seconds gives 30000 ms. It raises
                     // completion but does not stop ffmpeg itself.
-                    endTimer.Interval = (int)(durationSec * 1000);
+                    endTimer.Interval = durationSec * 1000;
                     endTimer.AutoReset = false;
                     // The handler is detached first, so reusing the instance keeps a single handler
                     // and raises completion once.

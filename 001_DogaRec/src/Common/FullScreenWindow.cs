@@ -18,9 +18,9 @@ namespace DogaRec.Common
         private double LastLeft = 0;
         private WindowState LastState;
 
-        public FullScreenWindow(Window _windows)
+        public FullScreenWindow(Window _window)
         {
-            window = _windows;
+            window = _window;
         }
 
         public void OnFullScreen()

@@ -149,7 +149,7 @@ namespace DogaRec.Common
             this.GetInfos();
 
             //チェック
-            PCInfos buf = this.ChkPCInfos(this.pcinfo);
+            PCInfos infos = this.ChkPCInfos(this.pcinfo);
 
 
 
@@ -159,54 +159,54 @@ namespace DogaRec.Common
                     "[ システム環境 ]" + Environment.NewLine);
             sb.Append("=========================================="+ Environment.NewLine);
 
-            sb.Append("・ OS - " + buf.OSName + " " + buf.OSBit + " " + buf.CSDVersion + " (" + buf.OSVersion + ")" + Environment.NewLine);
-            sb.Append("・ OS言語コード - " + buf.OSLanguage + Environment.NewLine);
+            sb.Append("・ OS - " + infos.OSName + " " + infos.OSBit + " " + infos.CSDVersion + " (" + infos.OSVersion + ")" + Environment.NewLine);
+            sb.Append("・ OS言語コード - " + infos.OSLanguage + Environment.NewLine);
             // ImageRuntimeVersion is the CLR version the assembly was built against (for example
             // v4.0.30319). GetSystemVersion is the CLR actually running.
             sb.Append("・ .NetFrameWork - ビルド時(" + Assembly.GetExecutingAssembly().ImageRuntimeVersion + ") 実行時(" + RuntimeEnvironment.GetSystemVersion() + ")" + Environment.NewLine);
-            sb.Append("・ CPU - " + buf.CPUName + Environment.NewLine);
-            if (buf.MemoryVisibleSize != null && !buf.MemoryVisibleSize.Equals(""))
+            sb.Append("・ CPU - " + infos.CPUName + Environment.NewLine);
+            if (infos.MemoryVisibleSize != null && !infos.MemoryVisibleSize.Equals(""))
             {
-                ulong a;
-                if (ulong.TryParse(buf.MemoryVisibleSize, out a))
+                ulong memoryKb;
+                if (ulong.TryParse(infos.MemoryVisibleSize, out memoryKb))
                 {
                     // TotalVisibleMemorySize is in kilobytes, so two divisions give GB: 16777216 /
                     // 1024 / 1024 = 16.0. The "#.0" format drops a leading zero, so 0.5 prints as
                     // ".5".
-                    sb.Append("・ 物理メモリ - " + (((float)(a) / 1024) / 1024).ToString("#.0") + " GB " + buf.MemoryType + Environment.NewLine);
+                    sb.Append("・ 物理メモリ - " + (((float)(memoryKb) / 1024) / 1024).ToString("#.0") + " GB " + infos.MemoryType + Environment.NewLine);
                 }
                 else
                 {
-                    sb.Append("・ 物理メモリ - " + nogetString + buf.MemoryType + Environment.NewLine);
+                    sb.Append("・ 物理メモリ - " + nogetString + infos.MemoryType + Environment.NewLine);
                 }
             }
             else
             {
-                sb.Append("・ 物理メモリ - " + nogetString + buf.MemoryType + Environment.NewLine);
+                sb.Append("・ 物理メモリ - " + nogetString + infos.MemoryType + Environment.NewLine);
             }
 
-            if (buf.GPURam != null && !buf.GPURam.Equals(""))
+            if (infos.GPURam != null && !infos.GPURam.Equals(""))
             {
-                buf.GPURam = buf.GPURam.Trim();
-                ulong a;
-                if (ulong.TryParse(buf.GPURam, out a))
+                infos.GPURam = infos.GPURam.Trim();
+                ulong gpuRamBytes;
+                if (ulong.TryParse(infos.GPURam, out gpuRamBytes))
                 {
                     // AdapterRAM is in bytes: 2147483648 / 1024 / 1024 = 2048 MB. With the "#"
                     // format, a value of zero prints as an empty string.
-                    sb.Append("・ GPU - " + buf.GPUName + " (" + ((float)a / 1024 / 1024).ToString("#") + " MB)" + Environment.NewLine);
+                    sb.Append("・ GPU - " + infos.GPUName + " (" + ((float)gpuRamBytes / 1024 / 1024).ToString("#") + " MB)" + Environment.NewLine);
                 }
                 else
                 {
-                    sb.Append("・ GPU - " + buf.GPUName + Environment.NewLine);
+                    sb.Append("・ GPU - " + infos.GPUName + Environment.NewLine);
                 }
             }
             else
             {
-                sb.Append("・ GPU - " + buf.GPUName + Environment.NewLine);
+                sb.Append("・ GPU - " + infos.GPUName + Environment.NewLine);
             }
 
-            sb.Append("・ サウンドカード - " + buf.SoundProductName + Environment.NewLine);
-            sb.Append("・ PhysicalAddress - " + buf.PhysicalAddress + Environment.NewLine);
+            sb.Append("・ サウンドカード - " + infos.SoundProductName + Environment.NewLine);
+            sb.Append("・ PhysicalAddress - " + infos.PhysicalAddress + Environment.NewLine);
             // ProductVersion comes from the version resource of the file the executing assembly
             // was loaded from.
             sb.Append("・ どがれこ Version - " + FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion + Environment.NewLine);

@@ -16,18 +16,17 @@ namespace DogaRec.Common {
         public string pathStreamlink = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\libs\streamlink\Streamlink.exe";
         Process process = new Process();
         public void GetVersion() {
-            string option = "-v";
-            Execute(option);
+            Execute("-v");
         }
 
-        public async Task RecAsync(string streamUrl, string option) {
-            await Task.Run(() => Rec(streamUrl, option));
+        public async Task RecAsync(string streamUrl, string fileName) {
+            await Task.Run(() => Rec(streamUrl, fileName));
         }
 
-        public void Rec(string streamUrl, string filenam) {
+        public void Rec(string streamUrl, string fileName) {
             // Asks for the "best" quality stream, overwriting any existing output file (-f). Both
             // arguments are quoted so that spaces and quotes reach the program unchanged.
-            string option = QuoteArgument(streamUrl) + " best -f -o " + QuoteArgument(filenam);
+            string option = QuoteArgument(streamUrl) + " best -f -o " + QuoteArgument(fileName);
             Execute(option);
         }
 

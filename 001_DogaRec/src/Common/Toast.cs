@@ -166,9 +166,9 @@ namespace DogaRec.Common
             var toastElement = (XmlElement)doc.SelectSingleNode("/toast");
             // Each argument is stored as an attribute on the root toast element, which is the only
             // place the click handler can read it from.
-            foreach(var keiVal in args)
+            foreach(var keyValue in args)
             {
-                toastElement.SetAttribute(keiVal.Key, keiVal.Value);
+                toastElement.SetAttribute(keyValue.Key, keyValue.Value);
             }
 
 

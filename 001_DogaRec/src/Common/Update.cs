@@ -13,7 +13,7 @@ namespace DogaRec.Common
 	public class Update
 	{
 		public Uri uriNewVersion = new Uri("https://updates.example/files/dogarec/version.txt");
-		public Uri uriUpateFile = new Uri("https://updates.example/files/dogarec/SetupDogaRec.exe");
+		public Uri uriUpdateFile = new Uri("https://updates.example/files/dogarec/SetupDogaRec.exe");
 		public Uri uriUpdate = new Uri("https://updates.example/dl-dogarec/");
 		public string pathUpdateFile = Path.GetTempPath() + "SetupDogaRec.exe";
 
@@ -92,7 +92,7 @@ namespace DogaRec.Common
 			{
 				wc.DownloadFileCompleted += Client_DownloadFileCompleted;
 				var fi = new FileInfo(this.pathUpdateFile);
-				wc.DownloadFileAsync(this.uriUpateFile, fi.FullName);
+				wc.DownloadFileAsync(this.uriUpdateFile, fi.FullName);
 			}
 		}
 

@@ -23,9 +23,9 @@ namespace DogaRec.Common
             option += " -print_format json";
             option += " \"" + filepath + "\"";
 
-            var a = await ExecuteAsync(option);
+            var json = await ExecuteAsync(option);
 
-            return JsonConvert.DeserializeObject<FfprobeInfo>(a);
+            return JsonConvert.DeserializeObject<FfprobeInfo>(json);
         }
 
         public async Task<TimeSpan> GetDurationAsync(string filepath) {
@@ -43,8 +43,8 @@ namespace DogaRec.Common
             option += " -print_format json";
             option += " \"" + filepath + "\"";
 
-            var a = Execute(option);
-            FfprobeInfoDuration d = JsonConvert.DeserializeObject<FfprobeInfoDuration>(a);
+            var json = Execute(option);
+            FfprobeInfoDuration d = JsonConvert.DeserializeObject<FfprobeInfoDuration>(json);
             // No output (ffprobe missing) or no duration in it (an unreadable file) gives zero.
             if (d?.format?.duration == null)
             {
