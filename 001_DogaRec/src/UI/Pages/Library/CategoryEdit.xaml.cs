@@ -32,7 +32,7 @@ namespace DogaRec.UI.Pages.Library
 
             InitializeComponent();
             
-            this.categoryList.CollectionChanged += this.videoCategoryList_CollectionChanged;
+            this.categoryList.CollectionChanged += this.categoryList_CollectionChanged;
 
             CategoryListView.DataContext = this.categoryList;
             categoriListMediaType = "VIDEO";
@@ -116,7 +116,7 @@ namespace DogaRec.UI.Pages.Library
 
         }
 
-        private void videoCategoryList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void categoryList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
 
         }
@@ -235,25 +235,25 @@ namespace DogaRec.UI.Pages.Library
         {
             Button button = (Button)sender;
             StackPanel parent = (StackPanel)button.Parent;
-            EditCategoryInfo editCategoryInfoAdd = (EditCategoryInfo)button.Tag;
+            EditCategoryInfo editCategoryInfo = (EditCategoryInfo)button.Tag;
             DB.Sqlite.Library libDb = new DB.Sqlite.Library();
 
 
             //カテゴリーに属するコンテンツを「未分類」へ戻す
-            DataView dataView = libDb.SearchMediaByCategoryId(editCategoryInfoAdd.mediatype, editCategoryInfoAdd.id);
+            DataView dataView = libDb.SearchMediaByCategoryId(editCategoryInfo.mediatype, editCategoryInfo.id);
             // Every item is moved to category "0" (uncategorised) before the category row is
             // deleted, so no item is left pointing at a removed id. If a call fails partway, the
             // items already moved stay moved and the category is kept.
             foreach (DataRowView dataRowView in dataView)
             {
-                libDb.UpdateMediaCategory(dataRowView["id"].ToString(), "0", editCategoryInfoAdd.mediatype);
+                libDb.UpdateMediaCategory(dataRowView["id"].ToString(), "0", editCategoryInfo.mediatype);
             }
             //その後カテゴリーを削除
-            libDb.DelCategory(editCategoryInfoAdd.id);
+            libDb.DelCategory(editCategoryInfo.id);
 
             parent.Visibility = Visibility.Collapsed;
-            categoriListMediaType = editCategoryInfoAdd.mediatype;
-            categoriListMediaTypeInt = editCategoryInfoAdd.mediatypeint;
+            categoriListMediaType = editCategoryInfo.mediatype;
+            categoriListMediaTypeInt = editCategoryInfo.mediatypeint;
 
             ResetCategoryListView();
 

@@ -226,20 +226,20 @@ namespace DogaRec.UI.Pages.Library
 
                 // Checks run in order and later ones win. If both targets were checked, date would
                 // override name. The fallback when nothing is checked is "timestamp DESC".
-                if ((bool)MenuSortTargetName.IsChecked)
+                if (MenuSortTargetName.IsChecked)
                 {
                     sortTarget = "title";
                 }
-                if ((bool)MenuSortTargetDate.IsChecked)
+                if (MenuSortTargetDate.IsChecked)
                 {
                     sortTarget = "timestamp";
                 }
-                if ((bool)MenuSortOrderAsc.IsChecked)
+                if (MenuSortOrderAsc.IsChecked)
                 {
                     sortOrder = "ASC";
                     breadcrumbSort.Text = "昇順";
                 }
-                if ((bool)MenuSortOrderDesc.IsChecked)
+                if (MenuSortOrderDesc.IsChecked)
                 {
                     sortOrder = "DESC";
                     breadcrumbSort.Text = "降順";
@@ -406,9 +406,9 @@ namespace DogaRec.UI.Pages.Library
             // Tags are fetched separately per item, so building an item costs one extra query.
             var tagrows = lib.GetTagsByMediaId(2, library.id);
             List<String> tagList = new List<string>();
-            foreach (DataRowView row2 in tagrows)
+            foreach (DataRowView tagRow in tagrows)
             {
-                tagList.Add(row2["name"].ToString());
+                tagList.Add(tagRow["name"].ToString());
             }
             library.tags = tagList.ToArray();
             return library;
@@ -514,8 +514,7 @@ namespace DogaRec.UI.Pages.Library
         {
             // A new list, but it holds the same CategoryInfo objects. Setting newChecked in the
             // popup therefore marks those shared objects.
-            List<CategoryInfo> categoryInfos = new List<CategoryInfo>(this.categoryInfos);
-            EditMediaInfoCategoryItems.DataContext = categoryInfos;
+            EditMediaInfoCategoryItems.DataContext = new List<CategoryInfo>(this.categoryInfos);
         }
 
         private void SetEditMediaInfoTags(Common.MusicLibraryItem item)
@@ -654,8 +653,8 @@ namespace DogaRec.UI.Pages.Library
             // "live"]. Empty text gives a single empty string.
             var tagList = EditMediaInfoTagTextBox.Text.Split(',').Select(p => p.Trim()).ToArray();
 
-            Library lib2 = new Library();
-            lib2.AddTags(music.id, tagList, 2);
+            Library lib = new Library();
+            lib.AddTags(music.id, tagList, 2);
             if (selectedCategoryId != null)
             {
                 SetTagView(selectedCategoryId);
@@ -666,18 +665,18 @@ namespace DogaRec.UI.Pages.Library
             if (EditPlayedCheckBox.IsChecked.Value)
             {
                 music.isPlay = true;
-                lib2.UpdateIsPlay(music.id, 1, "MUSIC");
+                lib.UpdateIsPlay(music.id, 1, "MUSIC");
             }
             else
             {
                 music.isPlay = false;
-                lib2.UpdateIsPlay(music.id, 0, "MUSIC");
+                lib.UpdateIsPlay(music.id, 0, "MUSIC");
             }
 
             // The database title is updated only for non-empty text.
             if (!String.IsNullOrEmpty(EditMediaInfoDetailTitleTextBox.Text))
             {
-                lib2.UpdateTitle(music.id, EditMediaInfoDetailTitleTextBox.Text, "MUSIC");
+                lib.UpdateTitle(music.id, EditMediaInfoDetailTitleTextBox.Text, "MUSIC");
             }
             
             // The edited row in the current view is updated directly so the list changes without
@@ -1007,11 +1006,11 @@ namespace DogaRec.UI.Pages.Library
             this.mouseLeftDownTimer.Tick += (s, args) =>
             {
                 this.mouseLeftDownTimer.Stop();
-                StackPanel ctconr = sender as StackPanel;
+                StackPanel itemPanel = sender as StackPanel;
                 // PlacementTarget is set to the item panel so GetMusicItemFromContextMenuItem can
                 // read the row from its Tag.
-                ctconr.ContextMenu.PlacementTarget = sender as StackPanel;
-                ctconr.ContextMenu.IsOpen = true; ;
+                itemPanel.ContextMenu.PlacementTarget = sender as StackPanel;
+                itemPanel.ContextMenu.IsOpen = true; ;
             };
             this.mouseLeftDownTimer.Start();
 
@@ -1190,7 +1189,7 @@ namespace DogaRec.UI.Pages.Library
         {
             var button = sender as Button;
             var contextMenu = button.ContextMenu;
-            contextMenu.PlacementTarget = button as Button;
+            contextMenu.PlacementTarget = button;
             contextMenu.IsOpen = true;
         }
 

@@ -200,9 +200,9 @@ namespace DogaRec.UI.Pages.Library
                 try
                 {
                     //まずトップのサムネイルを探して存在しなければそれ以外を取得するvideos/images/{動画と同じ名前}.jpg
-                    string thumb = Path.GetDirectoryName(filepath) + @"\images\";
+                    string imagesDir = Path.GetDirectoryName(filepath) + @"\images\";
                     string img_filename = Path.GetFileNameWithoutExtension(filepath);
-                    thumb_img = thumb + img_filename + ".jpg";
+                    thumb_img = imagesDir + img_filename + ".jpg";
 
                     if (!File.Exists(thumb_img))
                     {
@@ -213,7 +213,7 @@ namespace DogaRec.UI.Pages.Library
 
                         if (!File.Exists(thumb_img))
                         {
-                            var otherImg = thumb + img_filename + ".webp";
+                            var otherImg = imagesDir + img_filename + ".webp";
                             if (File.Exists(otherImg))
                             {
                                 thumb_img = otherImg; //WebP
@@ -221,7 +221,7 @@ namespace DogaRec.UI.Pages.Library
 
                             // When both the .webp and the .png exist, the .png wins because it is
                             // checked last.
-                            otherImg = thumb + img_filename + ".png";
+                            otherImg = imagesDir + img_filename + ".png";
                             if (File.Exists(otherImg))
                             {
                                 thumb_img = otherImg; //PNG
@@ -445,9 +445,9 @@ namespace DogaRec.UI.Pages.Library
                 // per item.
                 var dt = library.GetTagsByMediaId(1, item.id);
                 List<string> tags = new List<string>();
-                foreach (DataRowView row1 in dt)
+                foreach (DataRowView tagRow in dt)
                 {
-                    tags.Add(row1["name"].ToString());
+                    tags.Add(tagRow["name"].ToString());
                 }
                 item.tags = tags.ToArray();
             }
@@ -579,8 +579,7 @@ namespace DogaRec.UI.Pages.Library
         {
             // The list is copied so that the edit popup's ItemsControl gets its own collection
             // object. The CategoryInfo items inside are still shared with the category list.
-            var newcategoryInfos = new List<CategoryInfo>(categoryInfos);
-            this.EditMediaInfoCategoryItems.DataContext = newcategoryInfos;
+            this.EditMediaInfoCategoryItems.DataContext = new List<CategoryInfo>(categoryInfos);
         }
 
         /// <summary>
@@ -971,10 +970,10 @@ namespace DogaRec.UI.Pages.Library
                 {
                     // This expects the menu to be opened on the item's StackPanel, whose Tag holds
                     // the DataRowView. Any other target returns null and the action is skipped.
-                    var st = cm.PlacementTarget as StackPanel;
-                    if (st != null)
+                    var panel = cm.PlacementTarget as StackPanel;
+                    if (panel != null)
                     {
-                        var row = st.Tag as DataRowView;
+                        var row = panel.Tag as DataRowView;
                         if (row != null)
                         {
                             item = SetVideoLibraryItemFromDataRowView(row);
@@ -1002,9 +1001,7 @@ namespace DogaRec.UI.Pages.Library
                             + "|音楽(AAC形式)|*.m4a"
                             + "|WMA形式|*.wma";
 
-            var s_title = item.title;
-
-            dialog.FileName = s_title;
+            dialog.FileName = item.title;
             // The last chosen format index is restored here and saved again after the dialog
             // closes. Index 1 always means "no conversion".
             dialog.FilterIndex = Settings.Default.VideoCopyFormatIndex;  //前回指定した保存フォーマット
@@ -1099,25 +1096,25 @@ namespace DogaRec.UI.Pages.Library
             try
             {
                 //与えられた変数で音声ファイルパスを構成（　"/MUSIC/" + サイト名 + "_" + videoId + 標準ファイル名;）
-                string site = Settings.Default.SaveDirectory + "\\MUSIC\\" + item.extractor + "_" + item.vid;
+                string musicDir = Settings.Default.SaveDirectory + "\\MUSIC\\" + item.extractor + "_" + item.vid;
                 if (string.IsNullOrEmpty(item.extractor))
                 {
-                    site = Settings.Default.SaveDirectory + "\\MUSIC\\others";
+                    musicDir = Settings.Default.SaveDirectory + "\\MUSIC\\others";
                 }
 
                 foreach (var c in System.IO.Path.GetInvalidPathChars())
                 {
-                    site = site.Replace(c.ToString(), "");
+                    musicDir = musicDir.Replace(c.ToString(), "");
                 }
 
-                var filePath = site + "\\" + title.Replace("/", "_");
+                var filePath = musicDir + "\\" + title.Replace("/", "_");
 
                 //サムネイル
                 var oldImg = GetMainThubmail(item.filepath);
                 // The copied thumbnail keeps the source file name, under the images folder of the
                 // music output.
-                var newImg = site + "\\images\\" + Path.GetFileName(oldImg);
-                System.IO.Directory.CreateDirectory(site + "\\images\\");
+                var newImg = musicDir + "\\images\\" + Path.GetFileName(oldImg);
+                System.IO.Directory.CreateDirectory(musicDir + "\\images\\");
 
                 //DB登録
                 var row = new DB.Sqlite.Library.VideoInfos();
@@ -1185,17 +1182,17 @@ namespace DogaRec.UI.Pages.Library
         /// </summary>
         private NotificationItem SetAnyNotification(string title, string msg, string actiontype, string actvalue)
         {
-            var row = new NotificationItem();
+            var notification = new NotificationItem();
 
-            row.title = "動画";
-            row.imgtype = "video";
-            row.msg = msg;
-            row.acttype = actiontype;//こぴー
-            row.actvalue = actvalue;//パス
-            row.isRead = true;
-            row.isImportant = false;
+            notification.title = "動画";
+            notification.imgtype = "video";
+            notification.msg = msg;
+            notification.acttype = actiontype;//こぴー
+            notification.actvalue = actvalue;//パス
+            notification.isRead = true;
+            notification.isImportant = false;
 
-            return row;
+            return notification;
         }
 
 
@@ -1204,11 +1201,11 @@ namespace DogaRec.UI.Pages.Library
         /// </summary>
         private void SendAnyNotification(string title, string msg, string actiontype, string actvalue, string toastMsg)
         {
-            var row = SetAnyNotification(title, msg, actiontype, actvalue);
+            var notification = SetAnyNotification(title, msg, actiontype, actvalue);
 
             //お知らせ登録
-            Notification not = new Notification();
-            not.Add(row);
+            Notification notificationDb = new Notification();
+            notificationDb.Add(notification);
 
             //トースト送信処理
             Dictionary<string, string> args = new Dictionary<string, string>();
