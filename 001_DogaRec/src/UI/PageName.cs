@@ -7,6 +7,6 @@ namespace DogaRec.UI
 		public const string Video = "video";
 		public const string Library = "library";
 		public const string Setting = "settings";
-		public const string Infomaton = "infomation";
+		public const string Infomation = "infomation";
 	}
 }

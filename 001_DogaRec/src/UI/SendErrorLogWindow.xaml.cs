@@ -27,12 +27,12 @@ namespace DogaRec.UI
             SendButton.IsEnabled = false;
             SendProgressPanel.Visibility = Visibility.Visible;
 
-            Common.SendGmail st = new Common.SendGmail();
+            Common.SendGmail sendGmail = new Common.SendGmail();
             // The file at PathErrorLog is attached. The window closes only after sending
             // succeeds; on a failure the error is shown and the button and overlay are restored.
             try
             {
-                await st.SendAsync("appsupport@mail.example",
+                await sendGmail.SendAsync("appsupport@mail.example",
                                  "appsupport@mail.example",
                                  "YOUR_MAIL_PASSWORD",
                                  "[障害レポート]≪どがれこ≫",

@@ -93,7 +93,7 @@ namespace DogaRec.UI.Main_Window
                         index = SettingsPage;
                         navigateSubPage = SettingsPage.NavigateSubPage;
                         break;
-                    case PageName.Infomaton:
+                    case PageName.Infomation:
                         index = InfomationPage;
                         navigateSubPage = InfomationPage.NavigateSubPage;
                         break;

@@ -23,7 +23,7 @@ namespace DogaRec.UI.Pages.Settings
             Properties.Settings.Default.Save();
         }
 
-        private void RadioResetButton_Click(object sender, RoutedEventArgs e)
+        private void ColorResetButton_Click(object sender, RoutedEventArgs e)
         {
             // Each assignment that changes a colour raises SelectedColorChanged and saves, so the
             // final Save also covers pickers that already held their default.

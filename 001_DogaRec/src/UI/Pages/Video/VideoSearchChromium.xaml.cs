@@ -67,7 +67,7 @@ namespace DogaRec.UI.Pages.Video {
             WebView_VideoSearch.CoreWebView2.DocumentTitleChanged += WebView_VideoSearch_TitleChanged;
             // ページの通信 (配信のプレイリスト) を CheckRequestUrl に渡す
             WebView_VideoSearch.CoreWebView2.AddWebResourceRequestedFilter("*", CoreWebView2WebResourceContext.All);
-            WebView_VideoSearch.CoreWebView2.WebResourceRequested += (s, e) => Crh_RequestUrlChanged(s, e.Request.Uri);
+            WebView_VideoSearch.CoreWebView2.WebResourceRequested += (s, e) => WebView_VideoSearch_RequestUrlChanged(s, e.Request.Uri);
 
             //homeを読み込み
             WebView_VideoSearch.Source = new Uri(urlHome);
@@ -517,7 +517,7 @@ namespace DogaRec.UI.Pages.Video {
         /// Runs CheckRequestUrl on the UI thread because it reads the WebView and changes the
         /// buttons.
         /// </summary>
-        private void Crh_RequestUrlChanged(object sender, string url) {
+        private void WebView_VideoSearch_RequestUrlChanged(object sender, string url) {
             this.Dispatcher.Invoke((Action)(() => {
                 CheckRequestUrl(url);
             }));

@@ -404,7 +404,7 @@ namespace DogaRec.UI.Pages.Video
         /// <summary>
         /// 動画全てダウンロードボタン押下処理
         /// </summary>
-        private void VidoAllDownloadButton_Click(object sender, RoutedEventArgs e)
+        private void VideoAllDownloadButton_Click(object sender, RoutedEventArgs e)
         {
             // The rows are copied first because AddDownload removes each item from Items, and
             // removing items while enumerating Items would break the loop.

@@ -208,7 +208,7 @@ namespace DogaRec.UI.Pages.Video
                     if (outputFilename.Length >= 50) outputFilename = outputFilename.Substring(0, 49);
                     outputFilename = Settings.Default.TempDirectory + "\\DogaRec\\download\\" + SpecialChars.Delete("tver") + "_" + outputFilename;
                     stream.DownloadTaskAsync(item, outputFilename, youtubeDLVideoOptions);
-                    item.stream = (object)stream;
+                    item.stream = stream;
                 }
                 else if (item.Extractor.Contains("ABEMA"))
                 {
@@ -219,7 +219,7 @@ namespace DogaRec.UI.Pages.Video
                     if (outputFilename.Length >= 50) outputFilename = outputFilename.Substring(0, 49);
                     outputFilename = Settings.Default.TempDirectory + "\\DogaRec\\download\\" + SpecialChars.Delete(item.Extractor) + "_" + outputFilename;
                     stream.DownloadTaskAsync(item, outputFilename, youtubeDLVideoOptions);
-                    item.streamlink = (object)stream;
+                    item.streamlink = stream;
                 }
                 else if (item.Extractor.Contains("A＆G"))
                 {
@@ -233,7 +233,7 @@ namespace DogaRec.UI.Pages.Video
                     if (outputFilename.Length >= 50) outputFilename = outputFilename.Substring(0, 49);
                     outputFilename = Settings.Default.TempDirectory + "\\DogaRec\\download\\" + SpecialChars.Delete(item.Extractor) + "_" + outputFilename;
                     stream.DownloadTaskAsync(item, outputFilename, youtubeDLVideoOptions);
-                    item.streamlink = (object)stream;
+                    item.streamlink = stream;
                 }
 
                 else
@@ -438,16 +438,16 @@ namespace DogaRec.UI.Pages.Video
         private void SendNotification(VideoDownloader.VideoInfos videoinfos)
         {
             DogaRec.Common.NotificationItem item = SetNewNotificationItemForVideo(videoinfos);
-            Notification dbnotifi = new Notification();
-            dbnotifi.Add(item);
+            Notification dbNotification = new Notification();
+            dbNotification.Add(item);
             DogaRec.Common.Toast toast = new Toast(this.mainWindow);
             toast.SendDownloadCompleted(videoinfos);
         }
         private void SendAnyNotification(string title, string msg, string mediatype, string actiontype, string actvalue, string toastMsg)
         {
             DogaRec.Common.NotificationItem item = SetAnyNotification(title, msg, mediatype, actiontype, actvalue);
-            Notification dbnotifi = new Notification();
-            dbnotifi.Add(item);
+            Notification dbNotification = new Notification();
+            dbNotification.Add(item);
             // The toast gets an action only when actvalue is present. Error notices pass an empty
             // value, so they carry no action.
             System.Collections.Generic.Dictionary<string, string> actList = new System.Collections.Generic.Dictionary<string, string>();
@@ -629,9 +629,9 @@ namespace DogaRec.UI.Pages.Video
                         }
                     }
                 }
-                catch (Exception events)
+                catch (Exception ex)
                 {
-                    ErrorLogs.Write(events, "DogaRec.UI.Pages.Video.Downloading.DownloadingList_CollectionChanged1");
+                    ErrorLogs.Write(ex, "DogaRec.UI.Pages.Video.Downloading.DownloadingList_CollectionChanged1");
                 }
             }
             // The count label is updated through the dispatcher because some changes reach this
@@ -642,9 +642,9 @@ namespace DogaRec.UI.Pages.Video
                 {
                     DownloadingTabButton.Content = ("ダウンロード中（" + downloadingList.Count.ToString() + "）");
                 }
-                catch (Exception events)
+                catch (Exception ex)
                 {
-                    ErrorLogs.Write(events, "DogaRec.UI.Pages.Video.Downloading.DownloadingList_CollectionChanged2");
+                    ErrorLogs.Write(ex, "DogaRec.UI.Pages.Video.Downloading.DownloadingList_CollectionChanged2");
                 }
             });
             IsDownloadingListChanged = false;
@@ -676,9 +676,9 @@ namespace DogaRec.UI.Pages.Video
                     dbLibrary.ConnectionClose();
                 }
             }
-            catch (Exception events)
+            catch (Exception ex)
             {
-                ErrorLogs.Write(events, "DogaRec.UI.Pages.Video.Downloading.LibraryAddList_CollectionChanged");
+                ErrorLogs.Write(ex, "DogaRec.UI.Pages.Video.Downloading.LibraryAddList_CollectionChanged");
             }
         }
         /// <summary>
@@ -716,9 +716,9 @@ namespace DogaRec.UI.Pages.Video
                     downloadedList.Insert(0, item);
                     SendNotification(item);
                 }
-                catch (Exception events)
+                catch (Exception ex)
                 {
-                    ErrorLogs.Write(events, "CheckLibraryAddListTimer_Elapsed - downloadList.Remove");
+                    ErrorLogs.Write(ex, "CheckLibraryAddListTimer_Elapsed - downloadList.Remove");
                     // A failed entry leaves the queue too, so it does not block the ones after it.
                     RemoveItemFromDownloadingList(item);
                     libraryAddList.Remove(item);
@@ -901,8 +901,8 @@ namespace DogaRec.UI.Pages.Video
                         if (videoinfos.Duration == "不明")
                         {
                             // 再生時間取得
-                            Ffprobe firm = new Ffprobe();
-                            System.TimeSpan exactDuration = await firm.GetDurationAsync(SavedFileFullPath);
+                            Ffprobe ffprobe = new Ffprobe();
+                            System.TimeSpan exactDuration = await ffprobe.GetDurationAsync(SavedFileFullPath);
                             videoinfos.Duration = exactDuration.ToString();
                         }
                     }
